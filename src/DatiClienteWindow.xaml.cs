@@ -1,5 +1,5 @@
 using PrileLix.FatturazioneElettronica.Common;
-using PrileLix.FatturazioneElettronica.Common.Fattura;
+using static PrileLix.FatturazioneElettronica.Common.Fattura;
 using System;
 using System.Reflection;
 using System.Windows;

@@ -18,7 +18,7 @@ using UserUtility.Windows;
 using UserUtility.Enumerator;
 using PrileLix.FatturazioneElettronica.LocalDatabase.Classes;
 using System.Threading;
-using UserUtility.Utility.Enumeration;
+using static UserUtility.Utility.Enumeration;
 using PrileLix.ObbeRex.Classes;
 using PrileLix.FatturazioneElettronica.Common.Enums;
 using PrileLix.ObbeRex.UserControls;

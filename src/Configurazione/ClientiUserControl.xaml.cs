@@ -8,7 +8,7 @@ using PrileLix.FatturazioneElettronica.LocalDatabase.Entities;
 using UserUtility.Controlli;
 using UserUtility.Delegate;
 using UserUtility.Enumerator;
-using UserUtility.Utility.Enumeration;
+using static UserUtility.Utility.Enumeration;
 using UserUtility.Windows;
 
 namespace PrileLix.ObbeRex.Configurazione

@@ -1,7 +1,7 @@
 namespace PrileLix.ObbeRex.Windows.BillGenerator.UserControls
 {
     using PrileLix.FatturazioneElettronica.Common;
-    using PrileLix.FatturazioneElettronica.Common.Fattura;
+    using static PrileLix.FatturazioneElettronica.Common.Fattura;
     using System.Windows.Controls;
 
     /// <summary>   Interaction logic for BillReceiverUserControl.xaml. </summary>

@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography.Pkcs;
+using System.Text;
+using System.Xml.Linq;
+using PrileLix.FatturazioneElettronica.Common.Enums;
+
+namespace PrileLix.FatturazioneElettronica.Common.Results
+{
+    /// <summary>
+    /// A received FatturaPA: the header fields and the attachments read from its XML, which is taken
+    /// out of the signed .p7m envelope when only that is given.
+    /// </summary>
+    public class FatturaPassivaResult
+    {
+        public FormatoTrasmissione Formato { get; }
+        public DateTime DataSdi { get; }
+        public string NomeFile { get; }
+        public byte[] FileXml { get; }
+        public string NomeFileP7M { get; }
+        public byte[] FileP7M { get; }
+        public StatoEsitiEnum StatoEsiti { get; }
+
+        public string Mittente { get; }
+        public string PartitaIVAMittente { get; }
+        public string TipoDocumento { get; }
+        public string Numero { get; }
+        public DateTime Data { get; }
+        public decimal Totale { get; }
+        public List<Allegato> Allegati { get; } = new List<Allegato>();
+
+        public FatturaPassivaResult(FormatoTrasmissione formato, DateTime dataSdi, string nomeFile, byte[] fileXml, string nomeFileP7M, byte[] fileP7M, StatoEsitiEnum statoEsiti)
+        {
+            Formato = formato;
+            DataSdi = dataSdi;
+            NomeFile = nomeFile;
+            NomeFileP7M = nomeFileP7M;
+            FileP7M = fileP7M;
+            StatoEsiti = statoEsiti;
+            FileXml = fileXml != null && fileXml.Length > 0 ? fileXml : EstraiXml(fileP7M);
+
+            XDocument doc;
+            using (var stream = new MemoryStream(FileXml))
+            {
+                doc = XDocument.Load(stream);
+            }
+            var cedente = Elemento(doc.Root, "FatturaElettronicaHeader", "CedentePrestatore", "DatiAnagrafici");
+            var anagrafica = Elemento(cedente, "Anagrafica");
+            Mittente = Testo(anagrafica, "Denominazione") ?? string.Join(" ", Testo(anagrafica, "Nome"), Testo(anagrafica, "Cognome")).Trim();
+            PartitaIVAMittente = Testo(Elemento(cedente, "IdFiscaleIVA"), "IdCodice");
+
+            var generali = Elemento(doc.Root, "FatturaElettronicaBody", "DatiGenerali", "DatiGeneraliDocumento");
+            TipoDocumento = Testo(generali, "TipoDocumento");
+            Numero = Testo(generali, "Numero");
+            var data = Testo(generali, "Data");
+            if (data != null)
+                Data = DateTime.ParseExact(data, "yyyy-MM-dd", CultureInfo.InvariantCulture);
+            var totale = Testo(generali, "ImportoTotaleDocumento");
+            if (totale != null)
+                Totale = decimal.Parse(totale, CultureInfo.InvariantCulture);
+
+            foreach (var a in doc.Root.Elements().Where(x => x.Name.LocalName == "FatturaElettronicaBody")
+                .SelectMany(x => x.Elements().Where(y => y.Name.LocalName == "Allegati")))
+            {
+                Allegati.Add(new Allegato
+                {
+                    NomeAttachment = Testo(a, "NomeAttachment"),
+                    FormatoAttachment = Testo(a, "FormatoAttachment"),
+                    DescrizioneAttachment = Testo(a, "DescrizioneAttachment"),
+                    Attachment = Convert.FromBase64String(Testo(a, "Attachment") ?? string.Empty)
+                });
+            }
+        }
+
+        /// <summary>
+        /// The XML signed inside a .p7m, given as DER bytes or as their base64 text.
+        /// </summary>
+        public static byte[] EstraiXml(byte[] p7m)
+        {
+            var cms = new SignedCms();
+            try
+            {
+                cms.Decode(p7m);
+            }
+            catch (System.Security.Cryptography.CryptographicException)
+            {
+                var testo = Encoding.ASCII.GetString(p7m);
+                var righe = testo.Split('\n').Select(r => r.Trim()).Where(r => r.Length > 0 && !r.StartsWith("-----"));
+                cms.Decode(Convert.FromBase64String(string.Concat(righe)));
+            }
+            return cms.ContentInfo.Content;
+        }
+
+        private static XElement Elemento(XElement padre, params string[] percorso)
+        {
+            foreach (var nome in percorso)
+                padre = padre?.Elements().FirstOrDefault(x => x.Name.LocalName == nome);
+            return padre;
+        }
+
+        private static string Testo(XElement padre, string nome)
+        {
+            return Elemento(padre, nome)?.Value;
+        }
+
+        public class Allegato
+        {
+            public string NomeAttachment { get; set; }
+            public string FormatoAttachment { get; set; }
+            public string DescrizioneAttachment { get; set; }
+            public byte[] Attachment { get; set; }
+        }
+    }
+}
