@@ -108,7 +108,7 @@ namespace PrileLix.ObbeRex.BillGenerator
         /// Rebuilds the VAT summaries from scratch on each change, grouping rows by the pair of
         /// rate and Natura.
         /// </summary>
-        private void RefreshData()
+        internal void RefreshData()
         {
             listaIva.Clear();
             foreach (var riga in ListaRighe)

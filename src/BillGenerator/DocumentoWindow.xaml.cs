@@ -4,8 +4,11 @@ using PrileLix.ObbeRex.BillGenerator;
 using PrileLix.ObbeRex.BillGenerator.Windows;
 using PrileLix.FatturazioneElettronica.Common;
 using PrileLix.FatturazioneElettronica.Common.Enums;
+using PrileLix.FatturazioneElettronica.GeneratoreXML;
 using System;
+using System.IO;
 using System.Linq;
+using UserUtility.Windows;
 
 using Fattura = PrileLix.FatturazioneElettronica.Common.Fattura;
 using RigaFattura = PrileLix.FatturazioneElettronica.Common.Fattura.RigaFattura;
@@ -31,19 +34,17 @@ namespace PrileLix.ObbeRex.BillGenerator
             TipoDocumento.Items = Enum.GetValues(typeof(TipoDocumentoEnum));
             EsigibilitaIVA.Items = Enum.GetValues(typeof(EsigibilitaIVAEnum));
 
-            // The fattura parameter is overwritten by this lookup, so an invoice passed in by the
-            // caller is ignored.
-            fattura = MainClass.Management.GetFatturaDaInviare(idConfigurazione,"1117071");
             _idConfigurazione = idConfigurazione;
             if (fattura == null)
             {
                 // A new document defaults to TD01 dated today.
-                CurrentBill = new Bill() { TipoDocumento = TipoDocumentoEnum.TD01_Fattura, Data = DateTime.Today };
+                CurrentBill = new Bill() { TipoDocumento = TipoDocumentoEnum.TD01_Fattura, Data = DateTime.Today, Divisa = "EUR" };
             }
             else
             {
                 CurrentBill = new Bill(fattura);
             }
+            DataContext = CurrentBill;
 
             // The sender and recipient panels are filled only when an invoice exists; a new
             // document leaves them empty.
@@ -66,9 +67,29 @@ namespace PrileLix.ObbeRex.BillGenerator
             Close();
         }
 
+        /// <summary>
+        /// Writes the FatturaPA of the bill, to the recipient shown, into a folder the user picks; a
+        /// bill with no sender takes the channel's company.
+        /// </summary>
         private void BtnSalva_Click(object sender, RoutedEventArgs e)
         {
-            
+            try
+            {
+                CurrentBill.Destinatario = BillReceiver.Result;
+                if (CurrentBill.Mittente == null)
+                    CurrentBill.Mittente = MainClass.Management.GetMittenteFattura(_idConfigurazione);
+                PathSelectorWindow pathSelectorWindow = new PathSelectorWindow();
+                pathSelectorWindow.Initialize(true, "");
+                pathSelectorWindow.ShowDialog();
+                if (!Directory.Exists(pathSelectorWindow.Result?.ToString()))
+                    return;
+                var file = Generatore.XMLv1_2(CurrentBill.Fattura, pathSelectorWindow.Result.ToString(), (CurrentBill.Numero ?? "").PadLeft(5, '0').MaxLenght(5));
+                MessageBoxWindow.Show("Salva", "Documento salvato in " + file, true, MessageBoxImage.Information);
+            }
+            catch (Exception exp)
+            {
+                MainClass.ExceptionHandler(exp);
+            }
         }
 
         private void DeleteRow_Click(object sender, RoutedEventArgs e)
@@ -84,25 +105,31 @@ namespace PrileLix.ObbeRex.BillGenerator
             var selRow = dgRows.SelectedItem as RigaFattura;
             if (selRow == null)
                 return;
-            ShowArticle(selRow);
+            if (ShowArticle(selRow))
+            {
+                CurrentBill.RefreshData();
+                dgRows.Items.Refresh();
+            }
         }
 
         private void AddRow_Click(object sender, RoutedEventArgs e)
         {
-            CurrentBill.AddRow(new RigaFattura(3, "test", 1, "AA", 12, 12, 22, null, 0, 0, 0, 0, null, "", null, false, null, ""));
+            var riga = new RigaFattura() { Index = CurrentBill.ListaRighe.Select(x => x.Index).DefaultIfEmpty(0).Max() + 1, Quantita = 1 };
+            if (ShowArticle(riga))
+                CurrentBill.AddRow(riga);
         }
 
         #endregion
 
         /// <summary>
-        /// The window is modal; edits made to the row there do not call RefreshData, so the totals
-        /// stay unchanged until the next add or delete.
+        /// The window is modal; it answers true when the user confirmed the row, and the callers
+        /// then refresh the totals.
         /// </summary>
-        private void ShowArticle(RigaFattura riga)
+        private bool ShowArticle(RigaFattura riga)
         {
             ArticleWindow window = new ArticleWindow();
             window.Initialize(riga);
-            window.ShowDialog();           
+            return window.ShowDialog() == true;
         }
        
     }
