@@ -35,9 +35,7 @@ namespace FatturazioneElettronica.Tests
 
         public AutomazioneTests()
         {
-            var radice = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(radice, "ObbeRex.sln")))
-                radice = Path.GetDirectoryName(radice.TrimEnd(Path.DirectorySeparatorChar));
+            var radice = Radice.Percorso;
             Directory.CreateDirectory(cartella);
             using (var connection = new SqliteConnection("Data Source=" + Gestionale))
             {

@@ -101,9 +101,7 @@ namespace FatturazioneElettronica.Tests
             "114|c.xml|ABC1234|FPR12|58")]
         public void FogliDiStile(string foglio, string notifica, string attesi)
         {
-            var radice = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(radice, "ObbeRex.sln")))
-                radice = Path.GetDirectoryName(radice.TrimEnd(Path.DirectorySeparatorChar));
+            var radice = Radice.Percorso;
             var xsl = new XslCompiledTransform();
             xsl.Load(new XmlTextReader(new StringReader(File.ReadAllText(Path.Combine(radice, "src", "Resources", foglio + ".xsl")))));
             var documento = new XmlDocument { XmlResolver = null };

@@ -31,9 +31,7 @@ namespace FatturazioneElettronica.Tests
         public GestionaliTests()
         {
             Directory.CreateDirectory(cartella);
-            radice = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(radice, "ObbeRex.sln")))
-                radice = Path.GetDirectoryName(radice.TrimEnd(Path.DirectorySeparatorChar));
+            radice = Radice.Percorso;
             Sql(File.ReadAllText(Path.Combine(radice, "stubs", "gestionale.sql")));
             manage = new Manage(Path.Combine(cartella, "FatturaElettronicaSettings.db"));
             manage.DB.InsertUpdateMittente(mittente);

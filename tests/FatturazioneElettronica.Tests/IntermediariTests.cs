@@ -38,9 +38,7 @@ namespace FatturazioneElettronica.Tests
 
         public IntermediariTests()
         {
-            var radice = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(radice, "ObbeRex.sln")))
-                radice = Path.GetDirectoryName(radice.TrimEnd(Path.DirectorySeparatorChar));
+            var radice = Radice.Percorso;
             server = new StandInServer(0, Path.Combine(radice, "stubs", "data"));
             server.Start();
             Directory.CreateDirectory(Path.Combine(cartella, "invio"));

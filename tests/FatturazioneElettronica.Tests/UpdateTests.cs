@@ -25,9 +25,7 @@ namespace FatturazioneElettronica.Tests
         /// <summary>The stand-in on the given data folder (the repository's stubs/data when null); its /update URL.</summary>
         private string Server(string dataPath = null)
         {
-            var radice = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(radice, "ObbeRex.sln")))
-                radice = Path.GetDirectoryName(radice.TrimEnd(Path.DirectorySeparatorChar));
+            var radice = Radice.Percorso;
             var server = new StandInServer(0, dataPath ?? Path.Combine(radice, "stubs", "data"));
             servers.Add(server);
             server.Start();
