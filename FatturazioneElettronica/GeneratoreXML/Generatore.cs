@@ -40,11 +40,12 @@ namespace PrileLix.FatturazioneElettronica.GeneratoreXML
         }
 
         /// <summary>
-        /// IT{IdCodice}_{progressivo}.xml, IdCodice being the sender's partita IVA.
+        /// IT{IdCodice}_{progressivo}.xml, IdCodice being the sender's partita IVA; of progressivo only the letters and
+        /// digits a SDI file name allows are kept (the windows pass an invoice number cut to five, e.g. "F1/20").
         /// </summary>
         public static string NomeFile(Fattura fattura, string progressivo)
         {
-            return $"{fattura.Mittente.IdPaese}{fattura.Mittente.PartitaIVA}_{progressivo}.xml";
+            return $"{fattura.Mittente.IdPaese}{fattura.Mittente.PartitaIVA}_{new string(progressivo.Where(c => c < 128 && char.IsLetterOrDigit(c)).ToArray())}.xml";
         }
 
         private static byte[] Scrivi(Fattura f, string progressivoInvio)

@@ -52,6 +52,7 @@ namespace FatturazioneElettronica.Tests
             var f = Esempio();
             var path = Generatore.XMLv1_2(f, cartella, "00042");
             Assert.Equal(Path.Combine(cartella, "IT01234567897_00042.xml"), path);
+            Assert.Equal(Path.Combine(cartella, "IT01234567897_F120.xml"), Generatore.XMLv1_2(f, cartella, "F1/20"));
             Assert.Equal(File.ReadAllBytes(path), Generatore.XMLv1_2(f));
 
             var letta = Lettore.DaFile(path);
