@@ -1135,6 +1135,7 @@ namespace PrileLix.ObbeRex
             {
                 var record = ((OnOffButtonControl)obj).DataContext as FatturaPassivaEntity;
                 if (record != null) MainClass.Management.DB.UpdateFatturaPassiva(record);
+                dataGridFatturePassiveRicevute.Items.Refresh();
             }
             catch (Exception ex)
             {

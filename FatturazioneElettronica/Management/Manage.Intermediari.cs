@@ -11,6 +11,7 @@ using PrileLix.FatturazioneElettronica.Intermediari;
 using PrileLix.FatturazioneElettronica.LocalDatabase;
 using PrileLix.FatturazioneElettronica.LocalDatabase.Classes;
 using PrileLix.FatturazioneElettronica.LocalDatabase.Entities;
+using PrileLix.FatturazioneElettronica.Management.ManagementTypes;
 
 namespace PrileLix.FatturazioneElettronica.Management
 {
@@ -66,7 +67,7 @@ namespace PrileLix.FatturazioneElettronica.Management
                 if (TestMode)
                 {
                     f.CodiceDestinatario = "0000000";
-                    f.PECDestinatario = DB.GetSetting(DB.Settings.EmailTest, string.Empty);
+                    f.PECDestinatario = DB.GetSetting(DB.Settings.EmailTest, "testfe@pec.example");
                     if (string.IsNullOrWhiteSpace(f.PECDestinatario)) return Result.Errore("Modalità test: nessuna PEC di test (EmailTest) impostata.");
                 }
                 var mittente = canale.Mittente;
@@ -140,12 +141,13 @@ namespace PrileLix.FatturazioneElettronica.Management
         }
 
         /// <summary>
-        /// The invoice is listed to send again.
+        /// The invoice is listed to send again (XML and TordeNex get its source file back among the invoices to send).
         /// </summary>
         public void RimandaFattura(int idCanale, FatturaAttivaEsiti fattura)
         {
             fattura.FatturaAttiva.Resended = true;
             DB.UpdateFatturaAttiva(fattura.FatturaAttiva);
+            (GetGestionale(idCanale) as XMLGestionale)?.FatturaRimandata(fattura.FatturaAttiva.Identificativo);
         }
 
         /// <summary>

@@ -83,6 +83,7 @@ namespace PrileLix.ObbeRex.BillGenerator
                 pathSelectorWindow.ShowDialog();
                 if (!Directory.Exists(pathSelectorWindow.Result?.ToString()))
                     return;
+                CurrentBill.RefreshData();
                 var file = Generatore.XMLv1_2(CurrentBill.Fattura, pathSelectorWindow.Result.ToString(), (CurrentBill.Numero ?? "").PadLeft(5, '0').MaxLenght(5));
                 MessageBoxWindow.Show("Salva", "Documento salvato in " + file, true, MessageBoxImage.Information);
             }

@@ -47,8 +47,6 @@ namespace PrileLix.ObbeRex.Configurazione
             txtUserName.Text = settings.GetSetting(DB.Settings.EMAIL_USERNAME, "");
             txtPassword.Text = settings.GetSetting(DB.Settings.EMAIL_PASSWORD, "");
             SSL.IsChecked = settings.GetSetting(DB.Settings.EMAIL_SSL, false);
-            // A port of 25 is shown here when none is stored, while the test send falls back to 0,
-            // so the two can differ until the port is edited.
             txtPort.Value = settings.GetSetting(DB.Settings.EMAIL_PORT, 25);
             txtTimeOutSendemail.Value = settings.GetSetting(DB.Settings.EMAIL_TIMEOUT, 10);
         }
@@ -147,7 +145,7 @@ namespace PrileLix.ObbeRex.Configurazione
                     "TEST INVIO MAIL FATTURAZIONE ELETTRONICA",
                     "Success",
                     settings.GetSetting(DB.Settings.EMAIL_SMTP, ""),
-                    settings.GetSetting(DB.Settings.EMAIL_PORT, 0),
+                    settings.GetSetting(DB.Settings.EMAIL_PORT, 25),
                     settings.GetSetting(DB.Settings.EMAIL_SSL, false),
                     settings.GetSetting(DB.Settings.EMAIL_DOMANIO_MITTENTE, ""),
                     settings.GetSetting(DB.Settings.EMAIL_USERNAME, ""),

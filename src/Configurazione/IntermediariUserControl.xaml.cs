@@ -146,8 +146,7 @@ namespace PrileLix.ObbeRex.Configurazione
             lstIntermediari.Initialize(Utils.IntermediariDbLoader);
             CleanData();
             SetEditMode(false);
-            // The description field is set up with the regime fiscale loader.
-            txtDescIntermediario.Initialize("Descrizione", String.Empty, null, Utils.RegimeFiscaleLoader);
+            txtDescIntermediario.Initialize("Descrizione", String.Empty);
             txtTipoIntermediario.Initialize("Tipo", String.Empty, null, Utils.IntermediariLoader);
         }
 

@@ -110,7 +110,7 @@ namespace PrileLix.ObbeRex.Configurazione
             ckTimerRicezione.Initialize("Auto ricezione", Enumeration.Stato.Spento);
             ckTimerInvio.Initialize("Auto Invio", Enumeration.Stato.Spento);
 
-            txtDesc.Initialize("Descrizione", string.Empty, null, Utils.RegimeFiscaleLoader, null, 18, 300, false, false);
+            txtDesc.Initialize("Descrizione", string.Empty, null, null, null, 18, 300, false, false);
             txtCliente.Initialize("Azienda", string.Empty, null, Utils.ClientiDbLoader, null, 18, 300, false, false);
             txtIntermediario.Initialize("Intermediario", string.Empty, null, Utils.IntermediariDbLoader, null, 18, 300, false, false);
             txtTipo.Initialize("Programma", string.Empty, null, Utils.ManagementTypesLoader, null, 18, 300, false, false);

@@ -52,11 +52,15 @@ namespace FatturazioneElettronica.Tests
         public void FatturaScrittaERiletta()
         {
             var cartella = Directory.CreateTempSubdirectory("bill").FullName;
-            var file = Generatore.XMLv1_2(Documento().Fattura, cartella, "00007");
+            var bill = Documento();
+            bill.EsigibilitaIVA = EsigibilitaIVAEnum.S;
+            bill.RefreshData();
+            var file = Generatore.XMLv1_2(bill.Fattura, cartella, "00007");
             var letta = Lettore.DaFile(file);
             Assert.Equal(File.ReadAllBytes(file), Generatore.XMLv1_2(letta));
             Directory.Delete(cartella, true);
             Assert.Equal((4, 3, 212.05m, "7"), (letta.ListaRighe.Count, letta.ListaIva.Count, letta.TotaleDocumento, letta.Numero));
+            Assert.Equal(new EsigibilitaIVAEnum?[] { EsigibilitaIVAEnum.S, EsigibilitaIVAEnum.S, null }, letta.ListaIva.OrderByDescending(x => x.IvaPercentuale).Select(x => x.EsigibilitaIVA));
         }
     }
 }

@@ -55,7 +55,7 @@ namespace FatturazioneElettronica.Tests
 
         /// <summary>
         /// A sending and receiving channel of the test company over the folders of the test: the XML gestionale
-        /// (invio, esiti, ricevute; inviati only when GeneraSoloXML) or TordeNex, through the intermediary given (none
+        /// (invio, inviati, esiti, ricevute) or TordeNex, through the intermediary given (none
         /// when null) with its stand-in account.
         /// </summary>
         private int Canale(IntermediariEnum? tipo, ManagementTypeEnum gestionale = ManagementTypeEnum.XML, string password = null, bool soloXml = false, string customFileName = null)
@@ -78,7 +78,7 @@ namespace FatturazioneElettronica.Tests
                 imposta(XMLFileSettingsEnum.CartellaInvio, "invio");
                 imposta(XMLFileSettingsEnum.CartellastatiFattura, "esiti");
                 imposta(XMLFileSettingsEnum.CartellaDaRicevere, "ricevute");
-                if (soloXml) imposta(XMLFileSettingsEnum.CartellaInviati, "inviati");
+                imposta(XMLFileSettingsEnum.CartellaInviati, "inviati");
             }
             if (tipo != null)
             {
@@ -186,13 +186,21 @@ namespace FatturazioneElettronica.Tests
             Assert.Equal(("IT02345678904_00003.pdf", "%PDF"), (pdf.Files[0].NomeFile, Encoding.ASCII.GetString(pdf.Files[0].Content, 0, 4)));
             var xml = scartata.FatturaAttiva.SalvaXML(Path.Combine(cartella, "esporta"), false);
             Assert.Equal(scartata.FatturaAttiva.FileXML, File.ReadAllBytes(xml));
+
+            var corretta = manage.GetAnagrafica(canale, errata);
+            corretta.PartitaIVA = "01234567889";
+            manage.SalvaAnagrafica(canale, "01234567890", DestinatarioFattura.FromAnagrafica(corretta));
+            InviaTutte(canale);
+            VerificaTutti(canale);
+            VerificaTutti(canale);
+            var rimandata = manage.GetUnclosedStates(canale, false).Single(x => x.FatturaAttiva.Identificativo == errata && !x.FatturaAttiva.Resended);
+            Assert.Equal("RC", rimandata.Esito.TipoMessaggio.ToString());
         }
 
         [Fact]
         public void ModalitaTestVaAllaPecDiProvaETordeNexSaGliEsiti()
         {
             manage.TestMode = true;
-            manage.DB.SetSetting(DB.Settings.EmailTest, "prove@pec.example");
             var canale = Canale(IntermediariEnum.DueCSolution, ManagementTypeEnum.TordeNex, customFileName: "BARCENTRALE");
             var identificativo = Fattura("7", "Alfa Srl", "01234567897");
 
@@ -202,14 +210,14 @@ namespace FatturazioneElettronica.Tests
             Assert.Equal("BARCENTRALE_00001.xml", file.NomeFile);
             var testo = Encoding.UTF8.GetString(file.File);
             Assert.Contains("<CodiceDestinatario>0000000</CodiceDestinatario>", testo);
-            Assert.Contains("<PECDestinatario>prove@pec.example</PECDestinatario>", testo);
+            Assert.Contains("<PECDestinatario>testfe@pec.example</PECDestinatario>", testo);
             Assert.True(File.Exists(Path.Combine(cartella, "invio", "Inviate", oggi, identificativo)));
 
             VerificaTutti(canale);
             var esito = Assert.Single(server.Handler<TordeNexHandler>().Esiti);
             Assert.Equal((identificativo, inviata.IdSDI.ToString(), "RC", "BARCENTRALE_00001_RC_001.xml"), (esito.Identificativo, esito.IdSdi, esito.TipoMessaggio, esito.NomeFile));
             Assert.True(File.Exists(Path.Combine(cartella, "esiti", oggi, "BARCENTRALE_00001_RC_001.xml")));
-            Assert.Contains("prove@pec.example", manage.GetUnclosedStates(canale, false).Single().Esito.Document().ToString());
+            Assert.Contains("testfe@pec.example", manage.GetUnclosedStates(canale, false).Single().Esito.Document().ToString());
         }
 
         [Fact]
@@ -229,12 +237,10 @@ namespace FatturazioneElettronica.Tests
         }
 
         [Theory]
-        [InlineData(false, "sbagliata", false, "Credenziali non valide")]
-        [InlineData(false, null, true, "intermediario")]
-        [InlineData(true, null, false, "EmailTest")]
-        public void InvioNonRiuscitoDaUnResult(bool testMode, string password, bool senzaIntermediario, string messaggio)
+        [InlineData("sbagliata", false, "Credenziali non valide")]
+        [InlineData(null, true, "intermediario")]
+        public void InvioNonRiuscitoDaUnResult(string password, bool senzaIntermediario, string messaggio)
         {
-            manage.TestMode = testMode;
             var canale = Canale(senzaIntermediario ? (IntermediariEnum?)null : IntermediariEnum.Buffetti, password: password);
             Fattura("1", "Alfa Srl", "01234567897");
 

@@ -15,7 +15,7 @@ namespace PrileLix.FatturazioneElettronica.Management.ManagementTypes
 {
     /// <summary>
     /// A folder of FatturaPA files: each .xml file in CartellaInvio is an invoice to send, its name the identificativo,
-    /// the recipient's partita IVA (else codice fiscale) the customer's; a sent one moves to CartellaInviati. The
+    /// the recipient's partita IVA (else codice fiscale) the customer's; a sent one moves to CartellaInviati, and back when sent again. The
     /// transmission data of the file (ProgressivoInvio, CodiceDestinatario, PECDestinatario) are left to the sending.
     /// </summary>
     public class XMLGestionale : Gestionale
@@ -86,6 +86,18 @@ namespace PrileLix.FatturazioneElettronica.Management.ManagementTypes
                 File.Move(Path.Combine(CartellaInvio, identificativo), destinazione);
             }
             return base.FatturaInviata(identificativo, nomeFile, xml);
+        }
+
+        /// <summary>
+        /// Puts the source file of an invoice to send again back into CartellaInvio, from the sent folder or one of its
+        /// date subfolders, unless a file of that name is already there.
+        /// </summary>
+        public void FatturaRimandata(string identificativo)
+        {
+            var destinazione = Path.Combine(CartellaInvio, identificativo);
+            if (string.IsNullOrWhiteSpace(CartellaInviate) || !Directory.Exists(CartellaInviate) || File.Exists(destinazione)) return;
+            var origine = Directory.GetFiles(CartellaInviate, identificativo, SearchOption.AllDirectories).FirstOrDefault();
+            if (origine != null) File.Move(origine, destinazione);
         }
 
         private IEnumerable<Fattura> Fatture()
