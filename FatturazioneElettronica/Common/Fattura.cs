@@ -109,32 +109,6 @@ namespace PrileLix.FatturazioneElettronica.Common
             {
             }
 
-            public RigaFattura(int index, string descrizione, double quantita, string unitaMisura, decimal prezzoUnitario,
-                decimal totalePrezzo, decimal precentualeIVA, NaturaEnum? natura, decimal scontoUnitario, decimal scontoPercentuale,
-                decimal maggiorazione, decimal maggiorazionePercentuale, DateTime? dataDDT, string numeroDDT,
-                TipoCessionePrestazioneEnum? tipoCessionePrestazione, bool ritenuta, List<CodiceArticolo> codiciArticolo,
-                string riferimentoAmministrazione)
-            {
-                Index = index;
-                Descrizione = descrizione;
-                Quantita = quantita;
-                UnitaMisura = unitaMisura;
-                PrezzoUnitario = prezzoUnitario;
-                TotalePrezzo = totalePrezzo;
-                PrecentualeIVA = precentualeIVA;
-                Natura = natura;
-                ScontoUnitario = scontoUnitario;
-                ScontoPercentuale = scontoPercentuale;
-                Maggiorazione = maggiorazione;
-                MaggiorazionePercentuale = maggiorazionePercentuale;
-                DataDDT = dataDDT;
-                NumeroDDT = numeroDDT;
-                TipoCessionePrestazione = tipoCessionePrestazione;
-                Ritenuta = ritenuta;
-                CodiciArticolo = codiciArticolo ?? new List<CodiceArticolo>();
-                RiferimentoAmministrazione = riferimentoAmministrazione;
-            }
-
             public class CodiceArticolo
             {
                 public string CodiceTipo { get; set; }

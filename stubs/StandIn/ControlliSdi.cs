@@ -6,7 +6,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography.Pkcs;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 
@@ -34,12 +33,10 @@ namespace StandIn
 
         public static string Importo(decimal d) => d.ToString("0.00", CultureInfo.InvariantCulture);
 
-        /// <summary>The XML inside a signed file (.p7m, DER or base64); the bytes themselves when not signed.</summary>
+        /// <summary>The XML inside a signed file (.p7m, DER); the bytes themselves when not signed.</summary>
         public static byte[] Estrai(byte[] file)
         {
-            bool der = file.Length > 0 && file[0] == 0x30;
-            if (!der && !Encoding.ASCII.GetString(file, 0, Math.Min(file.Length, 16)).TrimStart().StartsWith("MI")) return file;
-            if (!der) file = Convert.FromBase64String(Encoding.ASCII.GetString(file));
+            if (file.Length == 0 || file[0] != 0x30) return file;
             var cms = new SignedCms();
             cms.Decode(file);
             return cms.ContentInfo.Content;
@@ -140,8 +137,6 @@ namespace StandIn
                     err.Add(("00400", $"2.2.1.14 Natura assente nella linea {V(l, "NumeroLinea")} al 0%"));
                 Somma(linee, Chiave(aliquota, V(l, "Natura")), totale);
             }
-            foreach (var c in Tutti(body, "DatiCassaPrevidenziale"))
-                Somma(linee, Chiave(D(c, "AliquotaIVA") ?? 0, V(c, "Natura")), D(c, "ImportoContributoCassa") ?? 0);
             var riepiloghi = new Dictionary<string, decimal>();
             decimal imponibili = 0, imposte = 0;
             foreach (var r in Tutti(body, "DatiRiepilogo"))
@@ -163,7 +158,7 @@ namespace StandIn
                     err.Add(("00422", $"2.2.2.5 ImponibileImporto al {k} del documento {numero} errato"));
             }
             if (D(dgd, "ImportoTotaleDocumento") is decimal totaleDocumento
-                && Math.Abs(imponibili + imposte + (D(dgd, "Arrotondamento") ?? 0) - totaleDocumento) > 0.01m)
+                && Math.Abs(imponibili + imposte - totaleDocumento) > 0.01m)
                 err.Add(("00460", $"2.1.1.9 ImportoTotaleDocumento del documento {numero} diverso da imponibile + imposta ({Importo(imponibili + imposte)})"));
         }
     }

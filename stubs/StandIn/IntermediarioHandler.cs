@@ -5,28 +5,28 @@
 // </Descrizione></Errore> with 400 bad request, 401 no/unknown token or wrong credentials, 404 unknown route or
 // IdSdi, 405 wrong method. POSTs carry a Content-Length (0 for an empty body).
 // POST login   body <Login><Username/><Password/><License/><IdentificativoCliente/></Login> (last two may be empty)
-//   Accepted when a user of Utenti (data/intermediario/utenti.txt: Username;Password;License;IdentificativoCliente,
-//   or set by the tests) has that Username and Password and the same License and IdentificativoCliente where it
-//   configures them non-empty. 200 <Sessione><Token>32 hex</Token><IdentificativoCliente/></Sessione>; else 401.
+//   Accepted when a user of Utenti (data/intermediario/utenti.txt: Username;Password;License;IdentificativoCliente)
+//   has that Username and Password and the same License and IdentificativoCliente where it configures them
+//   non-empty. 200 <Sessione><Token>32 hex</Token></Sessione>; else 401.
 // Every other call: header "Authorization: Bearer {Token}", else 401.
 // POST logout   200 <Logout/>; the token is no longer valid.
 // POST fatture?nome={file name}   (400 without nome)   body: the file's bytes (.xml, or signed .xml.p7m)
 //   The SDI checks it at once (ControlliSdi.cs) and makes its notification: RC when all checks pass, NS listing each
-//   failed one. 200 <Invio><IdSdi>n</IdSdi><NomeFile/><DataOraRicezione>yyyy-MM-ddTHH:mm:ss.fffzzz</DataOraRicezione></Invio>
+//   failed one. 200 <Invio><IdSdi>n</IdSdi></Invio>
 //   IdSdi: increasing integers below 2^31 from a time-based seed, per server instance.
 // GET fatture/{idSdi}/notifiche
-//   200 <Notifiche IdSdi="n"><Notifica><Tipo>RC|NS</Tipo><NomeFile>{nome up to its first '.'}_RC_001.xml</NomeFile>
+//   200 <Notifiche><Notifica><Tipo>RC|NS</Tipo><NomeFile>{nome up to its first '.'}_RC_001.xml</NomeFile>
 //   <DataOra/><File>base64 of the message's UTF-8 XML</File></Notifica>...</Notifiche>. The messages, in
 //   xmlns:ns2="http://www.fatturapa.gov.it/sdi/messaggi/v1.0", versione="1.0", children unqualified:
 //   ns2:RicevutaConsegna: IdentificativoSdI, NomeFile, DataOraRicezione, DataOraConsegna, Destinatario (Codice: the
 //     CodiceDestinatario, or the PECDestinatario for 0000000; Descrizione: the recipient's name), MessageId
 //   ns2:NotificaScarto: IdentificativoSdI, NomeFile, DataOraRicezione, ListaErrori (Errore: Codice, Descrizione), MessageId
 // GET fatture/{idSdi}/pdf   200 application/pdf, one page written from the sent XML (400 when it is not XML).
-// GET passive?dal=yyyy-MM-dd&al=yyyy-MM-dd   (each optional, inclusive; 400 when not a date)
+// GET passive?dal=yyyy-MM-dd&al=yyyy-MM-dd   (inclusive; 400 when either is missing or not a date)
 //   The invoices of data/passive (index.txt: idSdi;fileName;yyyy-MM-dd of reception) received in the range:
 //   200 <FatturePassive><Fattura><IdSdi/><NomeFile/><DataRicezione>yyyy-MM-dd</DataRicezione><Mittente>sender's name
-//   </Mittente><Numero/><Data>yyyy-MM-dd</Data><Totale>0.00</Totale><CodiceUfficio>CodiceDestinatario</CodiceUfficio>
-//   <FormatoTrasmissione/></Fattura>...</FatturePassive>   (document data of the first body)
+//   </Mittente><Numero/><Data>yyyy-MM-dd</Data><Totale>ImportoTotaleDocumento</Totale></Fattura>...</FatturePassive>
+//   (document data of the first body)
 // GET passive/{idSdi}   200 the file as received, application/xml or application/pkcs7-mime (.p7m),
 //   Content-Disposition: attachment; filename="{NomeFile}".
 // GET passive/{idSdi}/pdf   200 application/pdf, one page written from the received XML (taken out of the .p7m).
@@ -81,8 +81,8 @@ namespace StandIn
         private long idSdi = 1_000_000_000 + DateTimeOffset.UtcNow.ToUnixTimeSeconds() % 100_000_000;
         private long messageId = DateTimeOffset.UtcNow.ToUnixTimeSeconds() % 1_000_000 * 1000;
 
-        /// <summary>The accepted users (read from data/intermediario/utenti.txt; tests may replace them).</summary>
-        public List<Utente> Utenti { get; set; }
+        /// <summary>The accepted users (read from data/intermediario/utenti.txt).</summary>
+        public List<Utente> Utenti { get; }
 
         /// <summary>The files received, by IdSdi.</summary>
         public ConcurrentDictionary<long, FileInviato> Inviati { get; } = new ConcurrentDictionary<long, FileInviato>();
@@ -127,7 +127,7 @@ namespace StandIn
                     if (parti[2] == "pdf")
                         Pdf(context, inviato.File);
                     else
-                        Xml(context, new XElement("Notifiche", new XAttribute("IdSdi", id), inviato.Notifiche.Select(n => new XElement("Notifica",
+                        Xml(context, new XElement("Notifiche", inviato.Notifiche.Select(n => new XElement("Notifica",
                             new XElement("Tipo", n.Tipo), new XElement("NomeFile", n.NomeFile), new XElement("DataOra", Data(n.DataOra)),
                             new XElement("File", Convert.ToBase64String(n.File))))));
                     break;
@@ -165,7 +165,7 @@ namespace StandIn
             if (utente == null) { Errore(context, 401, "Credenziali non valide"); return; }
             string token = Guid.NewGuid().ToString("N");
             sessioni[token] = utente;
-            Xml(context, new XElement("Sessione", new XElement("Token", token), new XElement("IdentificativoCliente", cliente)));
+            Xml(context, new XElement("Sessione", new XElement("Token", token)));
         }
 
         private void Invia(HttpListenerContext context)
@@ -204,8 +204,7 @@ namespace StandIn
                 File = Bytes(new XDocument(new XDeclaration("1.0", "UTF-8", null), messaggio)),
             });
             Inviati[inviato.IdSdi] = inviato;
-            Xml(context, new XElement("Invio", new XElement("IdSdi", inviato.IdSdi), new XElement("NomeFile", nome),
-                new XElement("DataOraRicezione", Data(inviato.DataOraRicezione))));
+            Xml(context, new XElement("Invio", new XElement("IdSdi", inviato.IdSdi)));
         }
 
         /// <summary>data/passive/index.txt: idSdi;fileName;yyyy-MM-dd.</summary>
@@ -217,10 +216,8 @@ namespace StandIn
 
         private void Passive(HttpListenerContext context)
         {
-            DateTime dal = DateTime.MinValue, al = DateTime.MaxValue;
-            string sDal = context.Request.QueryString["dal"], sAl = context.Request.QueryString["al"];
-            if (sDal != null && !DateTime.TryParseExact(sDal, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out dal)
-                || sAl != null && !DateTime.TryParseExact(sAl, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out al))
+            if (!DateTime.TryParseExact(context.Request.QueryString["dal"], "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dal)
+                || !DateTime.TryParseExact(context.Request.QueryString["al"], "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime al))
             {
                 Errore(context, 400, "dal e al nel formato yyyy-MM-dd");
                 return;
@@ -229,11 +226,7 @@ namespace StandIn
             foreach (var r in Indice().Where(r => r.DataRicezione >= dal && r.DataRicezione <= al))
             {
                 var root = XDocument.Load(new MemoryStream(Estrai(File.ReadAllBytes(Path.Combine(dataPath, "passive", r.NomeFile))))).Root;
-                var dt = E(root, "FatturaElettronicaHeader", "DatiTrasmissione");
-                var body = E(root, "FatturaElettronicaBody");
-                var dgd = E(body, "DatiGenerali", "DatiGeneraliDocumento");
-                decimal totale = D(dgd, "ImportoTotaleDocumento")
-                    ?? Tutti(body, "DatiRiepilogo").Sum(x => (D(x, "ImponibileImporto") ?? 0) + (D(x, "Imposta") ?? 0));
+                var dgd = E(root, "FatturaElettronicaBody", "DatiGenerali", "DatiGeneraliDocumento");
                 lista.Add(new XElement("Fattura",
                     new XElement("IdSdi", r.IdSdi),
                     new XElement("NomeFile", r.NomeFile),
@@ -241,9 +234,7 @@ namespace StandIn
                     new XElement("Mittente", Nome(E(root, "FatturaElettronicaHeader", "CedentePrestatore", "DatiAnagrafici"))),
                     new XElement("Numero", V(dgd, "Numero")),
                     new XElement("Data", V(dgd, "Data")),
-                    new XElement("Totale", Importo(totale)),
-                    new XElement("CodiceUfficio", V(dt, "CodiceDestinatario")),
-                    new XElement("FormatoTrasmissione", V(dt, "FormatoTrasmissione"))));
+                    new XElement("Totale", V(dgd, "ImportoTotaleDocumento"))));
             }
             Xml(context, lista);
         }

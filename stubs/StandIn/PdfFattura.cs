@@ -34,13 +34,9 @@ namespace StandIn
                 righe.Add("N.  Descrizione / Quantita' x Prezzo = Totale  (IVA)");
                 foreach (var l in Tutti(body, "DettaglioLinee"))
                     righe.Add($"{V(l, "NumeroLinea")}  {V(l, "Descrizione")} / {V(l, "Quantita") ?? "1"} x {V(l, "PrezzoUnitario")} = {V(l, "PrezzoTotale")}  ({V(l, "AliquotaIVA")}% {V(l, "Natura")})");
-                decimal totale = 0;
                 foreach (var r in Tutti(body, "DatiRiepilogo"))
-                {
                     righe.Add($"Riepilogo IVA {V(r, "AliquotaIVA")}% {V(r, "Natura")}: imponibile {V(r, "ImponibileImporto")}, imposta {V(r, "Imposta")}");
-                    totale += (D(r, "ImponibileImporto") ?? 0) + (D(r, "Imposta") ?? 0);
-                }
-                righe.Add($"Totale documento: {V(dgd, "ImportoTotaleDocumento") ?? Importo(totale)}");
+                righe.Add($"Totale documento: {V(dgd, "ImportoTotaleDocumento")}");
                 foreach (var a in Tutti(body, "Allegati"))
                     righe.Add($"Allegato: {V(a, "NomeAttachment")} {V(a, "DescrizioneAttachment")}");
             }

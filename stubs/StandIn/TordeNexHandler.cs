@@ -2,7 +2,7 @@
 // program tells each outcome of the invoices it sent for TordeNex.
 //
 // POST esiti   body <Esito><Identificativo>the invoice's id in TordeNex</Identificativo><IdSdi/><TipoMessaggio>RC, NS...
-//   </TipoMessaggio><NomeFile>the message's file name</NomeFile></Esito>, or these fields form-urlencoded.
+//   </TipoMessaggio><NomeFile>the message's file name</NomeFile></Esito>.
 //   400 without Identificativo or TipoMessaggio, or when not XML; 200 the recorded <Esito> (+ <Ricevuto>).
 // GET esiti   200 <Esiti><Esito>...</Esito>...</Esiti>, in the order received (in memory, per server instance).
 // Other routes 404, other methods 405 (<Errore><Descrizione/></Errore>).
@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Web;
 using System.Xml;
 using System.Xml.Linq;
 using static StandIn.ControlliSdi;
@@ -48,25 +47,15 @@ namespace StandIn
             }
             if (context.Request.HttpMethod != "POST") { IntermediarioHandler.Errore(context, 405, "Metodo non ammesso"); return; }
             string body = StandInServer.ReadBody(context.Request);
-            Func<string, string> campo;
-            if ((context.Request.ContentType ?? "").StartsWith("application/x-www-form-urlencoded"))
-            {
-                var form = HttpUtility.ParseQueryString(body);
-                campo = n => form[n];
-            }
-            else
-            {
-                XElement xml;
-                try { xml = XElement.Parse(body); }
-                catch (XmlException e) { IntermediarioHandler.Errore(context, 400, e.Message); return; }
-                campo = n => V(xml, n);
-            }
+            XElement xml;
+            try { xml = XElement.Parse(body); }
+            catch (XmlException e) { IntermediarioHandler.Errore(context, 400, e.Message); return; }
             var esito = new EsitoTordeNex
             {
-                Identificativo = campo("Identificativo"),
-                IdSdi = campo("IdSdi"),
-                TipoMessaggio = campo("TipoMessaggio"),
-                NomeFile = campo("NomeFile"),
+                Identificativo = V(xml, "Identificativo"),
+                IdSdi = V(xml, "IdSdi"),
+                TipoMessaggio = V(xml, "TipoMessaggio"),
+                NomeFile = V(xml, "NomeFile"),
                 Ricevuto = DateTime.Now,
             };
             if (string.IsNullOrEmpty(esito.Identificativo) || string.IsNullOrEmpty(esito.TipoMessaggio))

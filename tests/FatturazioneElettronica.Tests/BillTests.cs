@@ -13,7 +13,7 @@ namespace FatturazioneElettronica.Tests
     public class BillTests
     {
         private static RigaFattura Riga(int index, decimal totale, decimal iva, NaturaEnum? natura = null)
-            => new RigaFattura(index, "Articolo " + index, 1, "pz", totale, totale, iva, natura, 0, 0, 0, 0, null, "", null, false, null, "");
+            => new RigaFattura { Index = index, Descrizione = "Articolo " + index, Quantita = 1, UnitaMisura = "pz", PrezzoUnitario = totale, TotalePrezzo = totale, PrecentualeIVA = iva, Natura = natura };
 
         private static Bill Documento()
         {

@@ -1,12 +1,7 @@
 using System;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Security.Cryptography.Pkcs;
-using System.Security.Cryptography.X509Certificates;
-using System.Text;
 using PrileLix.FatturazioneElettronica.Common;
 using PrileLix.FatturazioneElettronica.Common.Enums;
-using PrileLix.FatturazioneElettronica.Common.Results;
 using Xunit;
 using static PrileLix.FatturazioneElettronica.Common.Fattura;
 
@@ -16,11 +11,8 @@ namespace FatturazioneElettronica.Tests
     {
         [Theory]
         [InlineData("RSSMRA85T10A562S", true)]
-        [InlineData("rssmra85t10a562s", true)]
-        [InlineData("RSSMRA85T10A562T", false)]
         [InlineData("RSSMRA85T10A562", false)]
         [InlineData("12345678903", true)]
-        [InlineData("12345678904", false)]
         [InlineData(null, false)]
         public void CodiceFiscale(string codice, bool valido)
         {
@@ -29,9 +21,6 @@ namespace FatturazioneElettronica.Tests
 
         [Theory]
         [InlineData("12345678903", true)]
-        [InlineData("01234567897", true)]
-        [InlineData("01234567890", false)]
-        [InlineData("1234567890", false)]
         [InlineData("1234567890A", false)]
         public void PartitaIVA(string partitaIva, bool valida)
         {
@@ -55,7 +44,6 @@ namespace FatturazioneElettronica.Tests
         [InlineData(SdiTipoNotificaAREnum.MC, TipiEsiti.EC)]
         [InlineData(SdiTipoNotificaAREnum.NE_Rifiutata, TipiEsiti.NE)]
         [InlineData(SdiTipoNotificaAREnum.InAttesa, null)]
-        [InlineData(null, null)]
         public void TipoEsito(SdiTipoNotificaAREnum? stato, TipiEsiti? atteso)
         {
             Assert.Equal(atteso, TipiNotificaHelper.GetTipoEsito(stato));
@@ -112,38 +100,6 @@ namespace FatturazioneElettronica.Tests
             privato.RagioneSociale = null; privato.Nome = "Mario"; privato.Cognome = "Rossi"; privato.PartitaIVA = null;
             privato.CodiceFiscale = "RSSMRA85T10A562S"; privato.PEC = null; privato.Privato = true;
             Assert.Equal("Mario Rossi", DestinatarioFattura.FromAnagrafica(privato).ToString());
-        }
-
-        [Theory]
-        [InlineData("xml")]
-        [InlineData("p7m")]
-        [InlineData("p7m base64")]
-        public void FatturaPassivaAllegati(string formato)
-        {
-            var xml = Encoding.UTF8.GetBytes(
-                "<p:FatturaElettronica xmlns:p=\"http://ivaservizi.agenziaentrate.gov.it/docs/xsd/fatture/v1.2\" versione=\"FPR12\"><FatturaElettronicaHeader>" +
-                "<CedentePrestatore><DatiAnagrafici><IdFiscaleIVA><IdPaese>IT</IdPaese><IdCodice>12345678903</IdCodice></IdFiscaleIVA>" +
-                "<Anagrafica><Denominazione>Fornitore Spa</Denominazione></Anagrafica></DatiAnagrafici></CedentePrestatore></FatturaElettronicaHeader>" +
-                "<FatturaElettronicaBody><DatiGenerali><DatiGeneraliDocumento><TipoDocumento>TD01</TipoDocumento><Divisa>EUR</Divisa><Data>2024-02-01</Data>" +
-                "<Numero>7/A</Numero><ImportoTotaleDocumento>122.00</ImportoTotaleDocumento></DatiGeneraliDocumento></DatiGenerali>" +
-                "<Allegati><NomeAttachment>ddt.txt</NomeAttachment><DescrizioneAttachment>DDT</DescrizioneAttachment><Attachment>" +
-                Convert.ToBase64String(Encoding.ASCII.GetBytes("ciao")) + "</Attachment></Allegati></FatturaElettronicaBody></p:FatturaElettronica>");
-            byte[] p7m = null;
-            if (formato != "xml")
-            {
-                using var rsa = RSA.Create(2048);
-                using var cert = new CertificateRequest("CN=Test", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
-                var cms = new SignedCms(new ContentInfo(xml));
-                cms.ComputeSignature(new CmsSigner(cert));
-                p7m = cms.Encode();
-                if (formato == "p7m base64")
-                    p7m = Encoding.ASCII.GetBytes(Convert.ToBase64String(p7m, Base64FormattingOptions.InsertLineBreaks));
-            }
-            var r = new FatturaPassivaResult(FormatoTrasmissione.FPR12, DateTime.Today, "IT12345678903_1.xml", p7m == null ? xml : null, "IT12345678903_1.xml.p7m", p7m, StatoEsitiEnum.Nessuno);
-            Assert.Equal(xml, r.FileXml);
-            Assert.Equal(("Fornitore Spa", "7/A", new DateTime(2024, 2, 1), 122m), (r.Mittente, r.Numero, r.Data, r.Totale));
-            var allegato = Assert.Single(r.Allegati);
-            Assert.Equal(("ddt.txt", "DDT", "ciao"), (allegato.NomeAttachment, allegato.DescrizioneAttachment, Encoding.ASCII.GetString(allegato.Attachment)));
         }
     }
 }

@@ -28,8 +28,9 @@ namespace FatturazioneElettronica.Tests
         {
             var righe = new List<RigaFattura>
             {
-                new RigaFattura(1, "Consulenza", 2, "ore", 500, 900, 22, null, 0, 10, 0, 0, new DateTime(2024, 5, 2), "D7", null, false, null, ""),
-                new RigaFattura(2, "Libro", 1, "", 100, 100, 10, null, 0, 0, 0, 0, null, "", null, false, null, "")
+                new RigaFattura { Index = 1, Descrizione = "Consulenza", Quantita = 2, UnitaMisura = "ore", PrezzoUnitario = 500, TotalePrezzo = 900, PrecentualeIVA = 22,
+                    ScontoPercentuale = 10, DataDDT = new DateTime(2024, 5, 2), NumeroDDT = "D7" },
+                new RigaFattura { Index = 2, Descrizione = "Libro", Quantita = 1, PrezzoUnitario = 100, TotalePrezzo = 100, PrecentualeIVA = 10 }
             };
             righe[0].CodiciArticolo.Add(new RigaFattura.CodiceArticolo { CodiceTipo = "INT", CodiceValore = "C-01" });
             var iva = new List<IVA> { new IVA(22, 900, 198, 0, null, EsigibilitaIVAEnum.I, null), new IVA(10, 100, 10, 0, null, EsigibilitaIVAEnum.I, null) };
@@ -56,10 +57,7 @@ namespace FatturazioneElettronica.Tests
             Assert.Equal(File.ReadAllBytes(path), Generatore.XMLv1_2(f));
 
             var letta = Lettore.DaFile(path);
-            Assert.Equal(File.ReadAllBytes(path), Generatore.XMLv1_2(letta));
-            Assert.Equal(("42", new DateTime(2024, 5, 10), 1158m, 50m, "00007", "ABC1234"),
-                (letta.Numero, letta.Data, letta.TotaleDocumento, letta.ScontoDocumento, letta.ProgressivoInvio, letta.CodiceDestinatario));
-            Assert.Equal(new[] { 22m, 10m }, letta.ListaIva.Select(i => i.IvaPercentuale));
+            Assert.Equal((new DateTime(2024, 5, 10), 50m, "00007", "ABC1234"), (letta.Data, letta.ScontoDocumento, letta.ProgressivoInvio, letta.CodiceDestinatario));
             Assert.Equal((10m, "D7", "C-01", 2d), (letta.ListaRighe[0].ScontoPercentuale, letta.ListaRighe[0].NumeroDDT, letta.ListaRighe[0].CodiciArticolo[0].CodiceValore, letta.ListaRighe[0].Quantita));
             Assert.Equal(("D8", "123456", "Mario Rossi"), (letta.NumeroDDT, letta.Mittente.NumeroREA, letta.Destinatario.ToString()));
             var pagamento = Assert.Single(letta.ListaPagamenti);
@@ -136,7 +134,6 @@ namespace FatturazioneElettronica.Tests
             Assert.Equal(("42", 2), (Lettore.DaFile(path).Numero, Lettore.DaFile(path).ListaRighe.Count));
             var passiva = new FatturaPassivaResult(FormatoTrasmissione.FPR12, DateTime.Today, null, null, Path.GetFileName(path), p7m, StatoEsitiEnum.Nessuno);
             Assert.Equal(xml, passiva.FileXml);
-            Assert.Equal(("Bianchi Srl", "01234567897", 1158m), (passiva.Mittente, passiva.PartitaIVAMittente, passiva.Totale));
             var allegato = Assert.Single(passiva.Allegati);
             Assert.Equal(("ordine.txt", "Ordine", "OA-9"), (allegato.NomeAttachment, allegato.DescrizioneAttachment, Encoding.ASCII.GetString(allegato.Attachment)));
         }

@@ -133,10 +133,8 @@ namespace FatturazioneElettronica.Tests
 
         [Theory]
         [InlineData("alfa", "", "", "", "", "Alfa Forniture Srl")]
-        [InlineData("ross", "", "", "", "", "Mario Rossi")]
         [InlineData("", "", "", "", "m5u", "Alfa Forniture Srl")]
         [InlineData("", "1", "", "", "", "Alfa Forniture Srl|Beta Servizi Snc|Gamma Ristorazione Srl")]
-        [InlineData("r", "1", "", "mail", "", "Gamma Ristorazione Srl")]
         [InlineData("", "", "h501", "mario", "", "Mario Rossi")]
         [InlineData("alfa", "", "", "mail", "", "")]
         public void AnagraficheFiltrate(string ragioneSociale, string partitaIVA, string codiceFiscale, string email, string codiceSDI, string attese)

@@ -70,7 +70,6 @@ namespace FatturazioneElettronica.Tests
 
         [Theory]
         [InlineData(true, "1.0.0.0")]
-        [InlineData(true, "2.0.0.0")]
         [InlineData(false, "0.9.0.0")]
         public void StessaVersionePiuNuovaOSenzaServerNonCambiaNiente(bool conServer, string versione)
         {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography.Pkcs;
@@ -11,7 +10,7 @@ using PrileLix.FatturazioneElettronica.Common.Enums;
 namespace PrileLix.FatturazioneElettronica.Common.Results
 {
     /// <summary>
-    /// A received FatturaPA: the header fields and the attachments read from its XML, which is taken
+    /// A received FatturaPA: the attachments read from its XML, which is taken
     /// out of the signed .p7m envelope when only that is given.
     /// </summary>
     public class FatturaPassivaResult
@@ -24,12 +23,6 @@ namespace PrileLix.FatturazioneElettronica.Common.Results
         public byte[] FileP7M { get; }
         public StatoEsitiEnum StatoEsiti { get; }
 
-        public string Mittente { get; }
-        public string PartitaIVAMittente { get; }
-        public string TipoDocumento { get; }
-        public string Numero { get; }
-        public DateTime Data { get; }
-        public decimal Totale { get; }
         public List<Allegato> Allegati { get; } = new List<Allegato>();
 
         public FatturaPassivaResult(FormatoTrasmissione formato, DateTime dataSdi, string nomeFile, byte[] fileXml, string nomeFileP7M, byte[] fileP7M, StatoEsitiEnum statoEsiti)
@@ -47,28 +40,12 @@ namespace PrileLix.FatturazioneElettronica.Common.Results
             {
                 doc = XDocument.Load(stream);
             }
-            var cedente = Elemento(doc.Root, "FatturaElettronicaHeader", "CedentePrestatore", "DatiAnagrafici");
-            var anagrafica = Elemento(cedente, "Anagrafica");
-            Mittente = Testo(anagrafica, "Denominazione") ?? string.Join(" ", Testo(anagrafica, "Nome"), Testo(anagrafica, "Cognome")).Trim();
-            PartitaIVAMittente = Testo(Elemento(cedente, "IdFiscaleIVA"), "IdCodice");
-
-            var generali = Elemento(doc.Root, "FatturaElettronicaBody", "DatiGenerali", "DatiGeneraliDocumento");
-            TipoDocumento = Testo(generali, "TipoDocumento");
-            Numero = Testo(generali, "Numero");
-            var data = Testo(generali, "Data");
-            if (data != null)
-                Data = DateTime.ParseExact(data, "yyyy-MM-dd", CultureInfo.InvariantCulture);
-            var totale = Testo(generali, "ImportoTotaleDocumento");
-            if (totale != null)
-                Totale = decimal.Parse(totale, CultureInfo.InvariantCulture);
-
             foreach (var a in doc.Root.Elements().Where(x => x.Name.LocalName == "FatturaElettronicaBody")
                 .SelectMany(x => x.Elements().Where(y => y.Name.LocalName == "Allegati")))
             {
                 Allegati.Add(new Allegato
                 {
                     NomeAttachment = Testo(a, "NomeAttachment"),
-                    FormatoAttachment = Testo(a, "FormatoAttachment"),
                     DescrizioneAttachment = Testo(a, "DescrizioneAttachment"),
                     Attachment = Convert.FromBase64String(Testo(a, "Attachment") ?? string.Empty)
                 });
@@ -109,7 +86,6 @@ namespace PrileLix.FatturazioneElettronica.Common.Results
         public class Allegato
         {
             public string NomeAttachment { get; set; }
-            public string FormatoAttachment { get; set; }
             public string DescrizioneAttachment { get; set; }
             public byte[] Attachment { get; set; }
         }
