@@ -52,7 +52,7 @@ namespace PrileLix.FatturazioneElettronica.Common
 
         public override string ToString()
         {
-            return !string.IsNullOrWhiteSpace(RagioneSociale) ? RagioneSociale : string.Join(" ", Nome, Cognome).Trim();
+            return Nominativo(RagioneSociale, Nome, Cognome);
         }
     }
 }

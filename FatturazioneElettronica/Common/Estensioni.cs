@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 
 namespace PrileLix.FatturazioneElettronica.Common
 {
@@ -50,6 +52,24 @@ namespace PrileLix.FatturazioneElettronica.Common
             if (string.IsNullOrWhiteSpace(s))
                 return DateTime.MinValue;
             return DateTime.ParseExact(s.Trim(), FormatiSQLite, CultureInfo.InvariantCulture, DateTimeStyles.None);
+        }
+
+        /// <summary>
+        /// The first child of that local name (FatturaPA files are read whatever their namespace), or null.
+        /// </summary>
+        internal static XElement E(this XElement padre, string nome)
+        {
+            return padre?.Elements().FirstOrDefault(x => x.Name.LocalName == nome);
+        }
+
+        internal static IEnumerable<XElement> Es(this XElement padre, string nome)
+        {
+            return padre == null ? Enumerable.Empty<XElement>() : padre.Elements().Where(x => x.Name.LocalName == nome);
+        }
+
+        internal static string T(this XElement padre, string nome)
+        {
+            return padre.E(nome)?.Value;
         }
     }
 }

@@ -105,10 +105,6 @@ namespace PrileLix.FatturazioneElettronica.Common
             public List<CodiceArticolo> CodiciArticolo { get; set; } = new List<CodiceArticolo>();
             public string RiferimentoAmministrazione { get; set; }
 
-            public RigaFattura()
-            {
-            }
-
             public class CodiceArticolo
             {
                 public string CodiceTipo { get; set; }
@@ -312,7 +308,7 @@ namespace PrileLix.FatturazioneElettronica.Common
         {
         }
 
-        private static string Nominativo(string ragioneSociale, string nome, string cognome)
+        internal static string Nominativo(string ragioneSociale, string nome, string cognome)
         {
             return !string.IsNullOrWhiteSpace(ragioneSociale) ? ragioneSociale : string.Join(" ", nome, cognome).Trim();
         }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -204,21 +203,6 @@ namespace PrileLix.FatturazioneElettronica.GeneratoreXML
         private static T? Enumerato<T>(string valore) where T : struct
         {
             return valore == null ? (T?)null : (T)Enum.Parse(typeof(T), valore);
-        }
-
-        private static XElement E(this XElement padre, string nome)
-        {
-            return padre?.Elements().FirstOrDefault(x => x.Name.LocalName == nome);
-        }
-
-        private static IEnumerable<XElement> Es(this XElement padre, string nome)
-        {
-            return padre == null ? Enumerable.Empty<XElement>() : padre.Elements().Where(x => x.Name.LocalName == nome);
-        }
-
-        private static string T(this XElement padre, string nome)
-        {
-            return padre.E(nome)?.Value;
         }
 
         private static decimal Dec(this XElement padre, string nome)

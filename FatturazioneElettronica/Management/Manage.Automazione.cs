@@ -152,7 +152,7 @@ namespace PrileLix.FatturazioneElettronica.Management
         /// </summary>
         private void VerificaEsitiAutomatica(int idCanale, string canale, List<string> riepilogo)
         {
-            var aperte = GetUnclosedStates(idCanale, true).Select(x => x.FatturaAttiva).Where(x => !x.Resended && x.IdSDI != -1).ToList();
+            var aperte = GetUnclosedStates(idCanale, true).Select(x => x.FatturaAttiva).Where(x => !x.Resended).ToList();
             if (aperte.Count == 0) return;
             Avviso($"{canale}: verifica esiti", false);
             ApriConnessioneIntermediarioInvio(idCanale);

@@ -218,19 +218,18 @@ namespace PrileLix.FatturazioneElettronica.Management
             var firmata = file.NomeFile.EndsWith(".p7m", StringComparison.OrdinalIgnoreCase);
             var xml = firmata ? FatturaPassivaResult.EstraiXml(file.Content) : file.Content;
             var trasmissione = XDocument.Load(new MemoryStream(xml)).Descendants().First(x => x.Name.LocalName == "DatiTrasmissione");
-            string Campo(string nome) => trasmissione.Elements().FirstOrDefault(x => x.Name.LocalName == nome)?.Value;
             GetGestionale(idCanale).ScriviFatturaRicevuta(file.NomeFile, file.Content);
             DB.InsertFatturaPassiva(new FatturaPassivaEntity
             {
                 IdCanale = idCanale,
                 IdSdi = header.IdSdi,
-                CodiceUfficio = Campo("CodiceDestinatario"),
+                CodiceUfficio = trasmissione.T("CodiceDestinatario"),
                 Mittente = header.Mittente,
                 NumeroFattura = header.Numero,
                 DataFattura = header.Data,
                 Totale = header.Totale,
                 DataSDI = header.DataRicezione,
-                FormatoTrasmissione = (FormatoTrasmissione)Enum.Parse(typeof(FormatoTrasmissione), Campo("FormatoTrasmissione")),
+                FormatoTrasmissione = (FormatoTrasmissione)Enum.Parse(typeof(FormatoTrasmissione), trasmissione.T("FormatoTrasmissione")),
                 NomeFile = firmata ? Path.GetFileNameWithoutExtension(file.NomeFile) : file.NomeFile,
                 FileXML = xml,
                 NomeFileP7M = firmata ? file.NomeFile : null,

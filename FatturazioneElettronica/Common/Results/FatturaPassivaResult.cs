@@ -40,14 +40,13 @@ namespace PrileLix.FatturazioneElettronica.Common.Results
             {
                 doc = XDocument.Load(stream);
             }
-            foreach (var a in doc.Root.Elements().Where(x => x.Name.LocalName == "FatturaElettronicaBody")
-                .SelectMany(x => x.Elements().Where(y => y.Name.LocalName == "Allegati")))
+            foreach (var a in doc.Root.Es("FatturaElettronicaBody").SelectMany(x => x.Es("Allegati")))
             {
                 Allegati.Add(new Allegato
                 {
-                    NomeAttachment = Testo(a, "NomeAttachment"),
-                    DescrizioneAttachment = Testo(a, "DescrizioneAttachment"),
-                    Attachment = Convert.FromBase64String(Testo(a, "Attachment") ?? string.Empty)
+                    NomeAttachment = a.T("NomeAttachment"),
+                    DescrizioneAttachment = a.T("DescrizioneAttachment"),
+                    Attachment = Convert.FromBase64String(a.T("Attachment") ?? string.Empty)
                 });
             }
         }
@@ -69,18 +68,6 @@ namespace PrileLix.FatturazioneElettronica.Common.Results
                 cms.Decode(Convert.FromBase64String(string.Concat(righe)));
             }
             return cms.ContentInfo.Content;
-        }
-
-        private static XElement Elemento(XElement padre, params string[] percorso)
-        {
-            foreach (var nome in percorso)
-                padre = padre?.Elements().FirstOrDefault(x => x.Name.LocalName == nome);
-            return padre;
-        }
-
-        private static string Testo(XElement padre, string nome)
-        {
-            return Elemento(padre, nome)?.Value;
         }
 
         public class Allegato
