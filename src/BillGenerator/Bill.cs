@@ -114,9 +114,8 @@ namespace PrileLix.ObbeRex.BillGenerator
             foreach (var riga in ListaRighe)
             {
                 var imponibile = riga.TotalePrezzo;
-                // Rate goes through Convert.ToInt32, so a fractional rate is rounded to an integer
-                // first. Example: 12.34 at 22% gives 2.7148, stored as 2.71.
-                var imposta = Math.Round(Convert.ToDecimal(riga.TotalePrezzo) * Convert.ToInt32(riga.PrecentualeIVA) / 100, 2, MidpointRounding.AwayFromZero);
+                // Example: 12.34 at 22% gives 2.7148, stored as 2.71.
+                var imposta = Math.Round(Convert.ToDecimal(riga.TotalePrezzo) * riga.PrecentualeIVA / 100, 2, MidpointRounding.AwayFromZero);
                 var ivaPerc = riga.PrecentualeIVA;
 
                 // Rows with the same rate but a different Natura get separate summaries.

@@ -22,7 +22,7 @@ namespace FatturazioneElettronica.Tests
                 Destinatario = new DestinatarioFattura { RagioneSociale = "Rossi Srl", PartitaIVA = "01234567897", Indirizzo = "Via Roma 1", Cap = "56100", Comune = "Pisa", Provincia = "PI", CodiceDestinatarioSDI = "ABC1234" } };
             bill.AddRow(Riga(1, 100, 22));
             bill.AddRow(Riga(2, 12.34m, 22));
-            bill.AddRow(Riga(3, 50, 10));
+            bill.AddRow(Riga(3, 50, 7.3m));
             bill.AddRow(Riga(4, 20, 0, NaturaEnum.N2));
             return bill;
         }
@@ -34,9 +34,9 @@ namespace FatturazioneElettronica.Tests
             var iva = bill.ListaIva.OrderByDescending(x => x.IvaPercentuale).ToList();
             Assert.Equal(3, iva.Count);
             Assert.Equal((112.34m, 24.71m, (EsigibilitaIVAEnum?)EsigibilitaIVAEnum.I), (iva[0].Imponibile, iva[0].Imposta, iva[0].EsigibilitaIVA));
-            Assert.Equal((50m, 5m), (iva[1].Imponibile, iva[1].Imposta));
+            Assert.Equal((50m, 3.65m), (iva[1].Imponibile, iva[1].Imposta));
             Assert.Equal((20m, 0m, (NaturaEnum?)NaturaEnum.N2, (EsigibilitaIVAEnum?)null), (iva[2].Imponibile, iva[2].Imposta, iva[2].Natura, iva[2].EsigibilitaIVA));
-            Assert.Equal((182.34m, 29.71m, 212.05m), (bill.Imponibile, bill.Imposta, bill.TotaleDocumento));
+            Assert.Equal((182.34m, 28.36m, 210.70m), (bill.Imponibile, bill.Imposta, bill.TotaleDocumento));
         }
 
         [Fact]
@@ -44,7 +44,7 @@ namespace FatturazioneElettronica.Tests
         {
             var bill = Documento();
             bill.DeleteRow(bill.ListaRighe.Single(x => x.Index == 3));
-            Assert.DoesNotContain(bill.ListaIva, x => x.IvaPercentuale == 10);
+            Assert.DoesNotContain(bill.ListaIva, x => x.IvaPercentuale == 7.3m);
             Assert.Equal((132.34m, 24.71m, 157.05m), (bill.Imponibile, bill.Imposta, bill.TotaleDocumento));
         }
 
@@ -59,7 +59,7 @@ namespace FatturazioneElettronica.Tests
             var letta = Lettore.DaFile(file);
             Assert.Equal(File.ReadAllBytes(file), Generatore.XMLv1_2(letta));
             Directory.Delete(cartella, true);
-            Assert.Equal((4, 3, 212.05m, "7"), (letta.ListaRighe.Count, letta.ListaIva.Count, letta.TotaleDocumento, letta.Numero));
+            Assert.Equal((4, 3, 210.70m, "7"), (letta.ListaRighe.Count, letta.ListaIva.Count, letta.TotaleDocumento, letta.Numero));
             Assert.Equal(new EsigibilitaIVAEnum?[] { EsigibilitaIVAEnum.S, EsigibilitaIVAEnum.S, null }, letta.ListaIva.OrderByDescending(x => x.IvaPercentuale).Select(x => x.EsigibilitaIVA));
         }
     }
