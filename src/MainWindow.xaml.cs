@@ -108,11 +108,14 @@ namespace PrileLix.ObbeRex
                 FatturazioneElettronicaWindow fWin = new FatturazioneElettronicaWindow();
                 fWin.ShowDialog();
                 MainClass.Management.ChannelsManagement.DisposeAllMutex();
-                MainClass.AttivaTimers();
             }
             catch (Exception ex)
             {
                 MainClass.ExceptionHandler(ex);
+            }
+            finally
+            {
+                MainClass.AttivaTimers();
             }
         }
 
@@ -182,11 +185,14 @@ namespace PrileLix.ObbeRex
                 MainClass.DisattivaTimers();
                 AnagraficheWindow AnagWin = new AnagraficheWindow();
                 AnagWin.ShowDialog();
-                MainClass.AttivaTimers();
             }
             catch (Exception ex)
             {
                 MainClass.ExceptionHandler(ex);
+            }
+            finally
+            {
+                MainClass.AttivaTimers();
             }
         }
 
@@ -233,8 +239,8 @@ namespace PrileLix.ObbeRex
         }
 
         /// <summary>
-        /// Management initialization and the timers are started only on the path where no restart
-        /// is needed and no error occurred.
+        /// Management initialization and the timers are started on every path where the program
+        /// goes on running: no restart is needed, and no error occurred or the error lets it run.
         /// </summary>
         private void AutoUpdate_OnResult(Update sender, Update.UpdateResult result)
         {
@@ -255,7 +261,7 @@ namespace PrileLix.ObbeRex
                     MainClass.CloseApp();
                 }                
             }
-            else
+            if (!result.RestartApplication && result.CanRun)
             {
                 try
                 {
@@ -272,8 +278,9 @@ namespace PrileLix.ObbeRex
                     MainClass.InizializeTimers();
                     MainClass.AttivaTimers();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    MainClass.ExceptionHandler(ex);
                 }                
 
             }

@@ -167,6 +167,7 @@ namespace PrileLix.ObbeRex.BillGenerator
 
             Identificativo = fattura.Identificativo;
             TipoDocumento = fattura.TipoDocumento;
+            EsigibilitaIVA = fattura.ListaIva.Select(x => x.EsigibilitaIVA).FirstOrDefault(x => x.HasValue) ?? EsigibilitaIVA;
             Divisa = fattura.Divisa;
             Data = fattura.Data;
             Numero = fattura.Numero;

@@ -336,7 +336,10 @@ namespace PrileLix.ObbeRex.Configurazione
             ManagementData.Management.Ricezione = (ManagementData.Intermediario != null && MyStato == UserUtility.Utility.Enumeration.Stato.Acceso);
             ckTimerRicezione.IsEnabled = MyStato == Enumeration.Stato.Acceso;
             if (MyStato != Enumeration.Stato.Acceso)
+            {
                 ckTimerRicezione.MyStato = Enumeration.Stato.Spento;
+                ManagementData.Management.RicezioneAutomatica = false;
+            }
         }
 
         private void TxtDesc_RisultatoStringa(string res)

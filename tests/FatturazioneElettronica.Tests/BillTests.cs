@@ -61,6 +61,8 @@ namespace FatturazioneElettronica.Tests
             Directory.Delete(cartella, true);
             Assert.Equal((4, 3, 210.70m, "7"), (letta.ListaRighe.Count, letta.ListaIva.Count, letta.TotaleDocumento, letta.Numero));
             Assert.Equal(new EsigibilitaIVAEnum?[] { EsigibilitaIVAEnum.S, EsigibilitaIVAEnum.S, null }, letta.ListaIva.OrderByDescending(x => x.IvaPercentuale).Select(x => x.EsigibilitaIVA));
+            // the invoice opened again in the editor keeps its split payment
+            Assert.Equal(new EsigibilitaIVAEnum?[] { EsigibilitaIVAEnum.S, EsigibilitaIVAEnum.S, null }, new Bill(letta).ListaIva.OrderByDescending(x => x.IvaPercentuale).Select(x => x.EsigibilitaIVA));
         }
     }
 }
