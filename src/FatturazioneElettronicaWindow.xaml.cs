@@ -200,6 +200,7 @@ namespace PrileLix.ObbeRex
                 }
                 catch (Exception ex)
                 {
+                    MainClass.Management.ChiudeConnessioneIntermediario(CanaleSelezionato.Id);
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
                         MainClass.waitWindow.Hide();
@@ -298,12 +299,13 @@ namespace PrileLix.ObbeRex
             if (CanaleSelezionato == null) throw new Exception("Nessun canale selezionato");
             if (!CanaleSelezionato.Invio) throw new Exception("Canale non configurato come invio");
             if (dataGridFattureDaInviare.ItemsSource == null) throw new Exception("Nessuna fattura da inviare");
+            ProgressBarWindow pb = null;
             try
             {
                 List<string> errori = new List<string>();
                 var fatture = ((List<FatturaHeader>)dataGridFattureDaInviare.ItemsSource).Where(x => x.Selected).ToArray();
                 MainClass.Management.ApriConnessioneIntermediarioInvio(CanaleSelezionato.Id);
-                ProgressBarWindow pb = new ProgressBarWindow(string.Format("Invio {0} fatture", fatture.Count()), "", fatture.Count(), true);
+                pb = new ProgressBarWindow(string.Format("Invio {0} fatture", fatture.Count()), "", fatture.Count(), true);
                 pb.Topmost = false;
                 IsEnabled = false;
                 pb.Show();
@@ -334,6 +336,7 @@ namespace PrileLix.ObbeRex
             }
             finally
             {
+                pb?.Close();
                 MainClass.Management.ChiudeConnessioneIntermediario(CanaleSelezionato.Id);
                 RefreshFattureInvio();
                 RefreshStati();
@@ -356,12 +359,12 @@ namespace PrileLix.ObbeRex
         private void RefreshFattureInvio()
         {
             if (CanaleSelezionato == null || !CanaleSelezionato.Invio) return;
+            if (!calFattureInvio.DataSelezionata.HasValue) return;
             MainClass.waitWindow.Show();
             Thread t = new Thread(() =>
             {
                 try
                 {
-                    if (!calFattureInvio.DataSelezionata.HasValue) return;
                     var res = MainClass.Management.GetTestateFattureDaInviare(CanaleSelezionato.Id, calFattureInvio.DataSelezionata.Value);
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
@@ -561,7 +564,7 @@ namespace PrileLix.ObbeRex
             ProgressBarWindow pb = null;
             try
             {
-                if (dataGridStati.ItemsSource == null) return;
+                if (dataGridListaCompleta.ItemsSource == null) return;
                 pb = new ProgressBarWindow(string.Format("Salva {0} Esiti", dataGridListaCompleta.SelectedItems.Count), "", dataGridListaCompleta.SelectedItems.Count, true);
                 pb.Topmost = false;
                 IsEnabled = false;
@@ -600,7 +603,7 @@ namespace PrileLix.ObbeRex
             ProgressBarWindow pb = null;
             try
             {
-                if (dataGridStati.ItemsSource == null) return;
+                if (dataGridListaCompleta.ItemsSource == null) return;
                 pb = new ProgressBarWindow(string.Format("Salva {0} Fatture attive", dataGridListaCompleta.SelectedItems.Count), "", dataGridListaCompleta.SelectedItems.Count, true);
                 pb.Topmost = false;
                 IsEnabled = false;
@@ -691,6 +694,7 @@ namespace PrileLix.ObbeRex
             if (CanaleSelezionato == null) throw new Exception("Nessun canale selezionato");
             if (!CanaleSelezionato.Invio) throw new Exception("Canale non configurato come invio");
             FatturaAttivaEsiti record = (FatturaAttivaEsiti)dataGridListaCompleta.SelectedItem;
+            if (record == null) return;
             var result = MainClass.Management.GetFatturaAttivaPDF(CanaleSelezionato.Id, TipoFile.PDF, record.FatturaAttiva.IdSDI);
             if (result.Success)
             {
@@ -750,9 +754,8 @@ namespace PrileLix.ObbeRex
                 string s = (string)Clipboard.GetData(DataFormats.Text);
                 dataGridListaCompleta.UnselectAllCells();
                 var path = Path.Combine(folder, "Fatture inviate intervallo " + calListaCompletaDal.DataSelezionata?.ToString("yyyy-MM-dd") + "_" + calListaCompletaAl.DataSelezionata?.ToString("yyyy-MM-dd") + ".xls");
-                StreamWriter w1 = new StreamWriter(path);
-                w1.WriteLine(s.Replace(',', ' '));
-                w1.Close();
+                using (StreamWriter w1 = new StreamWriter(path))
+                    w1.WriteLine(s);
                 MainClass.ShowMessagge("File esportato", "Dettagli dell'errore");
 
             }
@@ -902,6 +905,7 @@ namespace PrileLix.ObbeRex
             if (CanaleSelezionato == null) throw new Exception("Nessun canale selezionato");
             if (!CanaleSelezionato.Invio) throw new Exception("Canale non configurato come invio");
             FatturaAttivaEsiti record = (FatturaAttivaEsiti)dataGridStati.SelectedItem;
+            if (record == null) return;
             var result = MainClass.Management.GetFatturaAttivaPDF(CanaleSelezionato.Id, TipoFile.PDF, record.FatturaAttiva.IdSDI);
             if (result.Success)
             {
@@ -1030,6 +1034,7 @@ namespace PrileLix.ObbeRex
             if (CanaleSelezionato == null) throw new Exception("Nessun canale selezionato");
             if (!CanaleSelezionato.Ricezione) throw new Exception("Canale non configurato come ricezione");
             FatturaPassivaEntity record = (FatturaPassivaEntity)dataGridFatturePassiveRicevute.SelectedItem;
+            if (record == null) return;
             var result = MainClass.Management.GetFatturaPassivaPDF(CanaleSelezionato.Id, TipoFile.PDFFattura, record.IdSdi, record.CodiceUfficio);
             if (result.Success)
             {
