@@ -43,7 +43,7 @@ namespace PrileLix.FatturazioneElettronica.Common
         }
 
         /// <summary>
-        /// Reads "yyyy-MM-dd HH:mm:ss.fff", the panels' "yyyy-MM-dd HH:mm:ss.sss" (seconds written twice),
+        /// Reads "yyyy-MM-dd HH:mm:ss.fff", "yyyy-MM-dd HH:mm:ss.sss" (seconds written twice, as the panels once stored it),
         /// a time without fraction or a plain date;
         /// null or empty gives DateTime.MinValue.
         /// </summary>

@@ -328,15 +328,15 @@ namespace PrileLix.ObbeRex.Configurazione
 
         /// <summary>
         /// Mapping: 0 shows "In Liquidazione", 1 "Non in Liquidazione", null "Non specificato". 2
-        /// is stored as null, yet the switch reads the original res and sets no label for it. A
-        /// fractional value is truncated by the int cast.
+        /// is stored as null and so shows "Non specificato" too. A fractional value is truncated by
+        /// the int cast.
         /// </summary>
         private void txtStatoLiquidazione_RisultatoIntero(double? res)
         {
             Mittente.StatoLiquidazione = (res==null?null:(int?) res);
             if (Mittente.StatoLiquidazione == 2)
                 Mittente.StatoLiquidazione = null;
-            switch ((int?)res)
+            switch (Mittente.StatoLiquidazione)
             {
                 case 0:
                     txtStatoLiquidazione.Value = "In Liquidazione";

@@ -55,7 +55,7 @@ namespace FatturazioneElettronica.Tests
             var data = new DateTime(2024, 3, 5, 14, 7, 9, 123);
             Assert.Equal("2024-03-05 14:07:09.123", data.ToSQLiteDateTimeStr());
             Assert.Equal(data, data.ToSQLiteDateTimeStr().ToDateTimeFromSQLite());
-            // the panels write "yyyy-MM-dd HH:mm:ss.sss": the seconds twice
+            // the panels once stored "yyyy-MM-dd HH:mm:ss.sss": the seconds twice
             Assert.Equal(data.AddMilliseconds(-123), data.ToString("yyyy-MM-dd HH:mm:ss.sss").ToDateTimeFromSQLite());
             Assert.Equal(data.Date, "2024-03-05".ToDateTimeFromSQLite());
             Assert.Equal(DateTime.MinValue, "".ToDateTimeFromSQLite());

@@ -19,7 +19,7 @@ namespace PrileLix.ObbeRex.Configurazione.Managers
 		/// Format used when this panel writes the start date back into the settings. Invariant
 		/// culture keeps it independent of the user's regional settings.
 		/// </summary>
-		const string dtFormat = "yyyy-MM-dd HH:mm:ss.sss";
+		const string dtFormat = "yyyy-MM-dd HH:mm:ss.fff";
 		ManagementEntity Management;
 
 

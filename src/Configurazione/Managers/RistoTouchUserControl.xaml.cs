@@ -14,7 +14,7 @@ namespace PrileLix.ObbeRex.Configurazione.Managers
         /// Format for the stored send-start date, written with the invariant culture so the saved
         /// text does not change with the machine's regional settings.
         /// </summary>
-        const String dtFormat = "yyyy-MM-dd HH:mm:ss.sss";
+        const String dtFormat = "yyyy-MM-dd HH:mm:ss.fff";
 
         /// <summary>
         /// Stays null until Inizialize runs; every handler below writes through it, so Inizialize

@@ -14,10 +14,10 @@ namespace PrileLix.ObbeRex.Configurazione.Managers
     public partial class SfctTicketUserControl : UserControl
     {
         /// <summary>
-        /// Because "sss" repeats the seconds (e.g. 2024-03-05 14:07:09.09), this is not the same
-        /// text as ToSQLiteDateTimeStr produces for the read path.
+        /// The same text as ToSQLiteDateTimeStr produces for the read path (milliseconds after the
+        /// dot).
         /// </summary>
-        private const string dtFormat = "yyyy-MM-dd HH:mm:ss.sss";
+        private const string dtFormat = "yyyy-MM-dd HH:mm:ss.fff";
         private ManagementEntity Management;
 
         public SfctTicketUserControl()
@@ -43,7 +43,7 @@ namespace PrileLix.ObbeRex.Configurazione.Managers
             {
                 data = DateTime.Now.Date.ToSQLiteDateTimeStr();
                 // Saved through the same handler used for user edits, so the stored format is
-                // dtFormat, not the SQLite string built above.
+                // dtFormat.
                 CalDataInvio_DataModificata(data.ToDateTimeFromSQLite());
             }
             calDataInvio.Initialize("Data inizio invio fatture", data.ToDateTimeFromSQLite(),null, HorizontalAlignment.Left, VerticalAlignment.Top);
