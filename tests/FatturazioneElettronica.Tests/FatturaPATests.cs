@@ -100,9 +100,8 @@ namespace FatturazioneElettronica.Tests
             "114|c.xml|ABC1234|FPR12|58")]
         public void FogliDiStile(string foglio, string notifica, string attesi)
         {
-            var radice = Radice.Percorso;
             var xsl = new XslCompiledTransform();
-            xsl.Load(new XmlTextReader(new StringReader(File.ReadAllText(Path.Combine(radice, "src", "Resources", foglio + ".xsl")))));
+            xsl.Load(new XmlTextReader(new StringReader(File.ReadAllText(Path.Combine(Radice.Percorso, "src", "Resources", foglio + ".xsl")))));
             var documento = new XmlDocument { XmlResolver = null };
             documento.Load(new MemoryStream(notifica == null ? Generatore.XMLv1_2(Esempio()) : Encoding.UTF8.GetBytes(notifica)));
             using var html = new MemoryStream();

@@ -21,7 +21,6 @@ namespace FatturazioneElettronica.Tests
     public class GestionaliTests : IDisposable
     {
         private readonly string cartella = Path.Combine(Path.GetTempPath(), "GestionaliTests_" + Guid.NewGuid().ToString("N"));
-        private readonly string radice;
         private readonly Manage manage;
         private readonly MittenteEntity mittente = new MittenteEntity { RagioneSociale = "Bar Centrale Srl", PartitaIVA = "01234567897" };
         private StandInServer server;
@@ -31,8 +30,7 @@ namespace FatturazioneElettronica.Tests
         public GestionaliTests()
         {
             Directory.CreateDirectory(cartella);
-            radice = Radice.Percorso;
-            Sql(File.ReadAllText(Path.Combine(radice, "stubs", "gestionale.sql")));
+            Sql(File.ReadAllText(Path.Combine(Radice.Percorso, "stubs", "gestionale.sql")));
             manage = new Manage(Path.Combine(cartella, "FatturaElettronicaSettings.db"));
             manage.DB.InsertUpdateMittente(mittente);
         }
@@ -181,7 +179,7 @@ namespace FatturazioneElettronica.Tests
             }
             else
             {
-                server = new StandInServer(0, Path.Combine(radice, "stubs", "data"));
+                server = new StandInServer(0, Path.Combine(Radice.Percorso, "stubs", "data"));
                 server.Start();
                 canale = Canale(tipo, "FattureAttiveProntePerInvio={dir}/invio;Esiti={dir}/esiti;FatturePassiveRicevute={dir}/ricevute;UrlWebService=" + server.BaseUrl + "/tordenex/", altra);
                 inviati = Path.Combine(invio, "Inviate");

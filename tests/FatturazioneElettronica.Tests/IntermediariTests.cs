@@ -38,8 +38,7 @@ namespace FatturazioneElettronica.Tests
 
         public IntermediariTests()
         {
-            var radice = Radice.Percorso;
-            server = new StandInServer(0, Path.Combine(radice, "stubs", "data"));
+            server = new StandInServer(0, Path.Combine(Radice.Percorso, "stubs", "data"));
             server.Start();
             Directory.CreateDirectory(Path.Combine(cartella, "invio"));
             manage = new Manage(Path.Combine(cartella, "FatturaElettronicaSettings.db")) { TestMode = false };

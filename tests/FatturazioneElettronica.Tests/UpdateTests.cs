@@ -25,8 +25,7 @@ namespace FatturazioneElettronica.Tests
         /// <summary>The stand-in on the given data folder (the repository's stubs/data when null); its /update URL.</summary>
         private string Server(string dataPath = null)
         {
-            var radice = Radice.Percorso;
-            var server = new StandInServer(0, dataPath ?? Path.Combine(radice, "stubs", "data"));
+            var server = new StandInServer(0, dataPath ?? Path.Combine(Radice.Percorso, "stubs", "data"));
             servers.Add(server);
             server.Start();
             return server.BaseUrl + "/update";
