@@ -185,9 +185,9 @@ namespace PrileLix.ObbeRex.BillGenerator
             {
                 listaRighe.Add(riga);
             }
-            foreach (var riga in fattura.ListaPagamenti)
+            foreach (var pagamento in fattura.ListaPagamenti)
             {
-                listaPagamenti.Add(riga);
+                listaPagamenti.Add(pagamento);
             }
 
             foreach (var iva in fattura.ListaIva)

@@ -36,9 +36,9 @@ namespace PrileLix.ObbeRex.Configurazione
         /// </summary>
         private List<ButtonItemControl> ButtonLoaderClienti()
         {
-            List<MittenteEntity> r = MainClass.Management.DB.GetMittenti();
+            List<MittenteEntity> mittenti = MainClass.Management.DB.GetMittenti();
             List<ButtonItemControl> result = new List<ButtonItemControl>();
-            foreach (MittenteEntity item in r)
+            foreach (MittenteEntity item in mittenti)
             {
                 ButtonItemControl c = new ButtonItemControl();
                 // Each button carries the entity itself as its payload, which LstClienti_ItemSel

@@ -22,14 +22,14 @@ namespace PrileLix.ObbeRex.Windows.BillGenerator.UserControls
             {
                 _result = value;
                 lbName.Content = value?.ToString();
-                lbInfo.Text = GetMittenteInfo();
+                lbInfo.Text = GetDestinatarioInfo();
             }
         }
 
-        /// <summary>   Gets the mittente information. </summary>
+        /// <summary>   Gets the destinatario information. </summary>
         ///
-        /// <returns>   The mittente information. </returns>
-        private string GetMittenteInfo()
+        /// <returns>   The destinatario information. </returns>
+        private string GetDestinatarioInfo()
         {
             // With no recipient there is nothing to format; returning an empty string keeps the
             // info text blank instead of showing bare labels.
