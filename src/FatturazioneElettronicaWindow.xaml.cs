@@ -737,7 +737,7 @@ namespace PrileLix.ObbeRex
             FatturaAttivaEsiti record = (FatturaAttivaEsiti)dataGridListaCompleta.SelectedItem;
             if (record != null)
             {
-                var template = GetTemplateEsito((SdiTipoNotificaAREnum?)record.Esito?.TipoMessaggio);
+                var template = GetTemplateEsito(record.Esito?.TipoMessaggio);
                 if (template != null && record.Esito.FileXML != null) XMLViewerDialog.Show(record.Esito.NomeFile, record.Esito.FileXML, (XMLViewerUserControl.XMLViewerTemplate)template);
             }
         }
@@ -750,7 +750,6 @@ namespace PrileLix.ObbeRex
                 dataGridListaCompleta.SelectAllCells();
                 dataGridListaCompleta.ClipboardCopyMode = DataGridClipboardCopyMode.IncludeHeader;
                 ApplicationCommands.Copy.Execute(null, dataGridListaCompleta);
-                string a = (string)Clipboard.GetData(DataFormats.CommaSeparatedValue);
                 string s = (string)Clipboard.GetData(DataFormats.Text);
                 dataGridListaCompleta.UnselectAllCells();
                 var path = Path.Combine(folder, "Fatture inviate intervallo " + calListaCompletaDal.DataSelezionata?.ToString("yyyy-MM-dd") + "_" + calListaCompletaAl.DataSelezionata?.ToString("yyyy-MM-dd") + ".xls");
@@ -950,7 +949,7 @@ namespace PrileLix.ObbeRex
             FatturaAttivaEsiti record = (FatturaAttivaEsiti)dataGridStati.SelectedItem;
             if (record != null)
             {
-                var template = GetTemplateEsito((SdiTipoNotificaAREnum?)record.Esito?.TipoMessaggio);
+                var template = GetTemplateEsito(record.Esito?.TipoMessaggio);
                 if (template != null && record.Esito.FileXML != null) XMLViewerDialog.Show(record.Esito.NomeFile, record.Esito.FileXML, (XMLViewerUserControl.XMLViewerTemplate)template);
             }
         }
@@ -1262,7 +1261,7 @@ namespace PrileLix.ObbeRex
             if (!CanaleSelezionato.Ricezione) throw new Exception("Canale non configurato come ricezione");
             FatturaPassivaEntity record = (FatturaPassivaEntity)dataGridFatturePassiveRicevute.SelectedItem;
             if (record == null) return;
-            var fatturaPassiva = new FatturaPassivaResult((PrileLix.FatturazioneElettronica.Common.Enums.FormatoTrasmissione)record.FormatoTrasmissione, record.DataSDI, record.NomeFile, record.FileXML, record.NomeFileP7M, record.FileP7M, (StatoEsitiEnum)record.StatoEsiti);
+            var fatturaPassiva = new FatturaPassivaResult(record.FormatoTrasmissione, record.DataSDI, record.NomeFile, record.FileXML, record.NomeFileP7M, record.FileP7M, record.StatoEsiti);
             var allegati = new List<FileFE>();
             foreach (var allegato in fatturaPassiva.Allegati)
             {
@@ -1312,8 +1311,7 @@ namespace PrileLix.ObbeRex
                 {
                     foreach (FatturaPassivaEntity record in dataGridFatturePassiveRicevute.SelectedItems)
                     {
-                        var fatturaPassiva = new FatturaPassivaResult((PrileLix.FatturazioneElettronica.Common.Enums.FormatoTrasmissione)record.FormatoTrasmissione, record.DataSDI, record.NomeFile, record.FileXML, record.NomeFileP7M, record.FileP7M, (StatoEsitiEnum)record.StatoEsiti);
-                        var allegati = new List<FileFE>();
+                        var fatturaPassiva = new FatturaPassivaResult(record.FormatoTrasmissione, record.DataSDI, record.NomeFile, record.FileXML, record.NomeFileP7M, record.FileP7M, record.StatoEsiti);
                         foreach (var allegato in fatturaPassiva.Allegati)
                         {
                             pb.SetSubtitle("Salva allegati : " + record.NomeFile);

@@ -229,7 +229,7 @@ namespace PrileLix.ObbeRex
             try
             {
                 TestXMLWindow testWindow = new TestXMLWindow();
-                var ret = testWindow.ShowDialog();
+                testWindow.ShowDialog();
             }
             catch (Exception exp)
             {

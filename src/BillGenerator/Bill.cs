@@ -115,7 +115,7 @@ namespace PrileLix.ObbeRex.BillGenerator
             {
                 var imponibile = riga.TotalePrezzo;
                 // Example: 12.34 at 22% gives 2.7148, stored as 2.71.
-                var imposta = Math.Round(Convert.ToDecimal(riga.TotalePrezzo) * riga.PrecentualeIVA / 100, 2, MidpointRounding.AwayFromZero);
+                var imposta = Math.Round(riga.TotalePrezzo * riga.PrecentualeIVA / 100, 2, MidpointRounding.AwayFromZero);
                 var ivaPerc = riga.PrecentualeIVA;
 
                 // Rows with the same rate but a different Natura get separate summaries.
@@ -133,7 +133,6 @@ namespace PrileLix.ObbeRex.BillGenerator
                     // cents from rounding its whole Imponibile.
                     esistente.Imponibile += imponibile;
                     esistente.Imposta += imposta;
-                    esistente.Arrotondamento += 0;
                 }
             }
 
@@ -213,8 +212,7 @@ namespace PrileLix.ObbeRex.BillGenerator
             {
                 // Builds a new Fattura on each read; the row and payment lists are new, but the
                 // items inside them are shared.
-                var fattura = new PrileLix.FatturazioneElettronica.Common.Fattura(Identificativo, TipoDocumento, Divisa, Data, Numero, Mittente, Destinatario, TotaleDocumento, ScontoDocumento, ScontoPercentualeDocumento, Maggiorazioni, MaggiorazioniPercentuale, listaRighe.ToList(), listaIva.Select(x => new PrileLix.FatturazioneElettronica.Common.Fattura.IVA(x.IvaPercentuale, x.Imponibile, x.Imposta, x.Arrotondamento, x.Natura, x.EsigibilitaIVA, x.EsigibilitaIVA?.Description())).ToList(), listaPagamenti.ToList(), DataDDT, NumeroDDT, Causale, DatiBollo, RiferimentoAmministrazione, DatiRitenuta, OrdineAcquisto, InfoContratto, DatiRicezionePA);
-                return fattura;
+                return new PrileLix.FatturazioneElettronica.Common.Fattura(Identificativo, TipoDocumento, Divisa, Data, Numero, Mittente, Destinatario, TotaleDocumento, ScontoDocumento, ScontoPercentualeDocumento, Maggiorazioni, MaggiorazioniPercentuale, listaRighe.ToList(), listaIva.Select(x => new PrileLix.FatturazioneElettronica.Common.Fattura.IVA(x.IvaPercentuale, x.Imponibile, x.Imposta, x.Arrotondamento, x.Natura, x.EsigibilitaIVA, x.EsigibilitaIVA?.Description())).ToList(), listaPagamenti.ToList(), DataDDT, NumeroDDT, Causale, DatiBollo, RiferimentoAmministrazione, DatiRitenuta, OrdineAcquisto, InfoContratto, DatiRicezionePA);
             }
         }
 

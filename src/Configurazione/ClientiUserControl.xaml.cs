@@ -73,7 +73,7 @@ namespace PrileLix.ObbeRex.Configurazione
             txtStatoLiquidazione.Value = ((Stato) (Mittente.StatoLiquidazione == null ? 0 : Mittente.StatoLiquidazione)).ToString();
             // Passing the value through the result handler rewrites it on the entity and sets the
             // displayed label, so selecting a record can normalise a stored 2 to null.
-            txtStatoLiquidazione_RisultatoIntero((Mittente.StatoLiquidazione == null ? (double?) null : (double?) Mittente.StatoLiquidazione));
+            txtStatoLiquidazione_RisultatoIntero(Mittente.StatoLiquidazione);
             txtUfficioREA.Value = Mittente.UfficioREA;
             txtCapitaleSociale.Value = Mittente.CapitaleSociale;
             txtContatore.Value = Mittente.NextProgressivoInvio.ToString();
@@ -333,7 +333,7 @@ namespace PrileLix.ObbeRex.Configurazione
         /// </summary>
         private void txtStatoLiquidazione_RisultatoIntero(double? res)
         {
-            Mittente.StatoLiquidazione = (res==null?null:(int?) res);
+            Mittente.StatoLiquidazione = (int?) res;
             if (Mittente.StatoLiquidazione == 2)
                 Mittente.StatoLiquidazione = null;
             switch (Mittente.StatoLiquidazione)

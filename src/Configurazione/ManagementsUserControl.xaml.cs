@@ -94,8 +94,7 @@ namespace PrileLix.ObbeRex.Configurazione
         {
             SetEditMode(true);
             CleanData();
-            var entity = (new ManagementEntity() { Tipo = (int)ManagementTypeEnum.OctopusNet });
-            ManagementData = new ManagementData() { Management = entity };
+            ManagementData = new ManagementData() { Management = new ManagementEntity() { Tipo = (int)ManagementTypeEnum.OctopusNet } };
             SetDetailContainer();
         }
 
@@ -238,10 +237,10 @@ namespace PrileLix.ObbeRex.Configurazione
             txtEmail.Text = string.Empty;
             ckInvio.MyStato = Enumeration.Stato.Spento;
             ckRicevimento.MyStato = Enumeration.Stato.Spento;
-            txtDesc.Value = string.Empty; ;
-            txtIntermediario.Value = string.Empty; ;
-            txtCliente.Value = string.Empty; ;
-            txtTipo.Value = string.Empty; ;
+            txtDesc.Value = string.Empty;
+            txtIntermediario.Value = string.Empty;
+            txtCliente.Value = string.Empty;
+            txtTipo.Value = string.Empty;
             txtCustomFileName.Text = string.Empty;
             ckGeneraSoloXML.MyStato = Enumeration.Stato.Spento;
             ckTimerRicezione.MyStato = Enumeration.Stato.Spento;
@@ -271,7 +270,6 @@ namespace PrileLix.ObbeRex.Configurazione
             txtCustomFileName.IsEnabled = ManagementData != null && ManagementData.Management.Invio;
             ckTimerInvio.IsEnabled = ManagementData != null && ManagementData.Management.Invio;
             ckTimerRicezione.IsEnabled = ManagementData != null && ManagementData.Management.Ricezione;
-            ckTimerInvio.IsEnabled = ManagementData != null && ManagementData.Management.Invio;
             // Receiving is forced off when there is no intermediary, and the handler call writes
             // that back to the entity.
             ckRicevimento.MyStato = (ManagementData != null && ManagementData.Intermediario != null && ManagementData.Management.Ricezione) ? Enumeration.Stato.Acceso : Enumeration.Stato.Spento;
